@@ -1,9 +1,7 @@
 using Bodega.LogicaNegocios.ws_bodega;
 using System.Data;
 using Bodega.LogicaDatos;
-using Bodega.EntidadesPL;
 using System.Windows;
-using System.Windows.Controls;
 using Newtonsoft.Json.Linq;
 using System.Net.Mail;
 using Bodega.LogicaDatos.Properties;

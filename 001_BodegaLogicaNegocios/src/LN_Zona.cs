@@ -2,9 +2,7 @@ using Bodega.LogicaNegocios.ws_bodega;
 using System;
 using System.Data;
 using Bodega.LogicaDatos;
-using Bodega.EntidadesPL;
 using System.Windows;
-using System.Windows.Controls;
 using System.Net.Mail;
 using Bodega.LogicaDatos.Properties;
 

@@ -1,9 +1,7 @@
 using System;
 using System.Data;
 using EasySoft.LogicaDatos;
-using EasySoft.ControlExcepciones;
 using System.Data.SqlClient;
-using EasySoft.Util.LiberaSeguridad;
 using System.Xml.Serialization;
 using System.Reflection.Emit;
 using System.Resources;

@@ -3,7 +3,6 @@ using System;
 using EasySoft.LogicaDatos;
 using EasySoft.Util;
 using System.Data;
-using GeneraGuiaEasyTini;
 using System.Net.Mail;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
@@ -457,7 +456,7 @@ namespace Bodega.LogicaDatos
 
                     ADEnvioCorreo enviarCorreo=new ADEnvioCorreo();
 
-                    enviarCorreo.servidorcorreos = "192.168.238.87";
+                    enviarCorreo.servidorcorreos = Properties.Settings.Default.ServidorCorreos;
                     // A null dataset or any empty table sends an alert and returns a message
                     // without the "OK|" prefix. Kardex records of headers handled in earlier
                     // passes are already committed by then.

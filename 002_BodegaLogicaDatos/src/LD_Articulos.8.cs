@@ -517,17 +517,5 @@ namespace Bodega.LogicaDatos
                 return ex.Message;
             }
         }
-
-        /// <summary>
-        /// A null value is sent as DBNull so the parameter reaches SQL Server as NULL. Callers
-        /// mostly pass strings, so the server converts each value to the column type.
-        /// </summary>
-        private static void AgregarParametro(IDbCommand comando, string nombre, object valor)
-        {
-            IDbDataParameter parametro = comando.CreateParameter();
-            parametro.ParameterName = nombre;
-            parametro.Value = valor ?? DBNull.Value;
-            comando.Parameters.Add(parametro);
-        }
     }
 }

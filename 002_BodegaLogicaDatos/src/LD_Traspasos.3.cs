@@ -1,4 +1,4 @@
-using ValdaLor.LogicaDatos;
+using EasySoft.LogicaDatos;
 using System;
 using System.Data;
 using System.Data.SqlClient;

@@ -163,13 +163,6 @@ ORDER BY CantidadItems asc,TR_PRIORIDAD asc";
             return TRASPASOUSUARIO;
         }
 
-        private static string EscaparTextoSql(string valor)
-        {
-            // Doubling single quotes keeps a value inside its SQL string literal. Null passes
-            // through unchanged.
-            return valor == null ? null : valor.Replace("'", "''");
-        }
-
         /// <summary>
         /// Parsing and reformatting keeps the number as plain invariant digits before it is
         /// concatenated into the HAVING clause.

@@ -1,6 +1,6 @@
 using System;
 using System.Data;
-using ValdaLor.LogicaDatos;
+using EasySoft.LogicaDatos;
 using System.Data.SqlClient;
 
 namespace Bodega.LogicaDatos

@@ -7,13 +7,8 @@ using System.Data.SqlTypes;
 
 namespace Bodega.LogicaDatos
 {
-    public class LD_Traspasos : ADGenerico
+    public partial class LD_Traspasos : ADGenerico
     {
-        private static String EscaparTexto(String valor)
-        {
-            return valor == null ? null : valor.Replace("'", "''");
-        }
-
         public DataTable TraspasosSiguientesUsuario(String numeropedidos, String pasillo, String estanteini, String estantefin, String nArticulos, String nItems)
         {
             String sqlServer = "";

@@ -11,9 +11,8 @@ namespace Bodega.LogicaDatos
     /// <summary>
     /// Clase que controla los datos relacionados con la entidad de traspasos
     /// </summary>
-    public class LD_Traspasos : ADGenerico
+    public partial class LD_Traspasos : ADGenerico
     {
-        public string strConexion;
         #region Metodos
 
 
@@ -637,7 +636,7 @@ namespace Bodega.LogicaDatos
         public string setGuardarTablasMasivamente(DataTable dtTraspasoDet)
         {
             strConexion = "Data Source=@SERVER;Initial Catalog=@BDD;User=@USER;Password=@PASSWORD";
-            strConexion = strConexion.Replace("@SERVER", "192.168.238.25");
+            strConexion = strConexion.Replace("@SERVER", Properties.Settings.Default.ServidorSqlBodega);
             strConexion = strConexion.Replace("@USER", "pl");
             strConexion = strConexion.Replace("@PASSWORD", "PASSWORD_PLACEHOLDER");
             strConexion = strConexion.Replace("@BDD", "Tranporte");

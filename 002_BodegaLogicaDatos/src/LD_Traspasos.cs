@@ -7,7 +7,7 @@ using System.Data.SqlTypes;
 
 namespace Bodega.LogicaDatos
 {
-    public class LD_Traspasos: ADGenerico
+    public partial class LD_Traspasos: ADGenerico
     {
         public System.Data.SqlClient.SqlConnection objCon = null;
         SqlCommand objComand = null;
@@ -454,10 +454,5 @@ namespace Bodega.LogicaDatos
             return objTable;
         }
         #endregion
-
-        private static string EscaparTexto(string valor)
-        {
-            return valor == null ? null : valor.Replace("'", "''");
-        }
     }
 }

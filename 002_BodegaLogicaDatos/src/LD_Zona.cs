@@ -4,7 +4,7 @@ using System.Linq;
 using System.Data;
 
 using Microsoft.VisualBasic; 
-using ValdaLor.LogicaDatos;
+using EasySoft.LogicaDatos;
 
 #endregion
 

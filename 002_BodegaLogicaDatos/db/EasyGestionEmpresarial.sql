@@ -1,0 +1,1 @@
+-- EASY ERP database (EasyGestionEmpresarial): the tables and columns the jobs use, for the SQL Server stand-in.
