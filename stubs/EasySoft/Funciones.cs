@@ -17,6 +17,7 @@ namespace EasySoft.LogicaDatos
         /// <summary>The database's own functions: name, then the SQL that stands for a call, {0}... its arguments.</summary>
         private static readonly Dictionary<string, string> Macros = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
         {
+            { "object_id", "select rowid from sqlite_master where type in ('table', 'view') and name = nombre_tabla({0})" },
         };
 
         private static readonly string[] Nativas = { "getdate", "len", "year", "month", "day", "convert", "datepart", "dateadd", "datediff", "ifnull", "isnull" };
@@ -30,7 +31,7 @@ namespace EasySoft.LogicaDatos
         {
             if (registradas) return;
             registradas = true;
-            foreach (var tipo in new[] { typeof(FnGetDate), typeof(FnLen), typeof(FnYear), typeof(FnMonth), typeof(FnDay), typeof(FnConvert2), typeof(FnConvert3), typeof(FnDatePart), typeof(FnDateAdd), typeof(FnDateDiff) })
+            foreach (var tipo in new[] { typeof(FnGetDate), typeof(FnLen), typeof(FnYear), typeof(FnMonth), typeof(FnDay), typeof(FnConvert2), typeof(FnConvert3), typeof(FnDatePart), typeof(FnDateAdd), typeof(FnDateDiff), typeof(FnNombreTabla) })
                 SqliteFunction.RegisterFunction(tipo);
         }
 
@@ -274,5 +275,15 @@ namespace EasySoft.LogicaDatos
     internal sealed class FnDateDiff : SqliteFunction
     {
         public override object Invoke(object[] args) { return Funciones.DateDiff(args[0], args[1], args[2]); }
+    }
+
+    /// <summary>The SQLite name of a table named as T-SQL writes it (for OBJECT_ID).</summary>
+    [SqliteFunction(Name = "nombre_tabla", Arguments = 1, FuncType = FunctionType.Scalar)]
+    internal sealed class FnNombreTabla : SqliteFunction
+    {
+        public override object Invoke(object[] args)
+        {
+            return args[0] == null || args[0] is DBNull ? null : TSql.NombreTabla(args[0].ToString(), null).Trim('[', ']');
+        }
     }
 }
