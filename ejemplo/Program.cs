@@ -30,6 +30,17 @@ namespace Bodega.Ejemplo
 
             DataTable contador = general.getContador("TRASPASOCAB", "TF");
             Console.WriteLine("Contador de traspasos TF: " + contador.Rows[0]["Contador"]);
+
+            // A company's EASY database through its ws_bodega SOAP service (the stand-in, on 127.0.0.1).
+            string ip = Bodega.Stubs.Servicios.Servidores.WsBodega();
+            var easy = new LN_EASY();
+            var articulos = new DataTable("tbl_articulos");
+            articulos.Columns.Add("codigo");
+            articulos.Columns.Add("descripcion");
+            articulos.Columns.Add("valor_POS", typeof(int));
+            articulos.Rows.Add("A1", "Paracetamol 500 mg", 10);
+            Console.WriteLine("Articulo grabado por ws_bodega (" + ip + "): " + easy.guardarTablasWebService(new object[] { articulos }, ip));
+            Console.WriteLine("Valor POS de A1 leido por ws_bodega: " + easy.valor_Pos_ArticuloRemoto("A1", ip));
         }
     }
 }

@@ -680,7 +680,7 @@ namespace Bodega.LogicaNegocios
         /// <param name="fechaRegistro">FECHA DE REGISTRO</param>
         public DataTable ObtenerLote(string codigo, string fechaRegistro)
         {
-            return objEASY.ObtenerArticulos(codigo,fechaRegistro);
+            return objEASY.ObtenerLote(codigo,fechaRegistro);
         }
 
         public string GrabarTraspasoVirtual(DataTable TrasCab, DataTable TrasDet, object[] kardex)

@@ -3063,7 +3063,7 @@ namespace Bodega.LogicaDatos
             try
             {
                 String sql = "select top 0 * from tbl_movimientos_anulados";
-                DataTable dtt = new DataTable("PEDIDO_CAB");
+                DataTable dtt = new DataTable("tbl_movimientos_anulados");
                 ComandoSelect = CrearComando(sql, CommandType.Text);
                 Recuperar(dtt);
                 return dtt;

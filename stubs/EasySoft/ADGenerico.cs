@@ -55,10 +55,43 @@ namespace EasySoft.LogicaDatos
             return new ComandoSql { CommandText = sql, CommandType = tipo };
         }
 
+        /// <summary>
+        /// Deferred, as on SQL Server a transaction locks only what its statements touch: a PL and an EASY
+        /// instance (each with the other's file attached) can both hold one open.
+        /// </summary>
         public IDbTransaction CrearTransaccion()
         {
-            transaccion = new TransaccionSql(Conexion().BeginTransaction());
+            transaccion = new TransaccionSql(Conexion().BeginTransaction(true));
+            lock (conTransaccion)
+            {
+                QuitarTerminadas();
+                conTransaccion.Add(new WeakReference(this));
+            }
             return transaccion;
+        }
+
+        private static readonly List<WeakReference> conTransaccion = new List<WeakReference>();
+
+        private static void QuitarTerminadas()
+        {
+            conTransaccion.RemoveAll(r => { var a = r.Target as ADGenerico; return a == null || a.TransaccionActiva() == null; });
+        }
+
+        /// <summary>
+        /// The latest instance of this process with an open transaction on this one's database file, else this one.
+        /// An outside component that writes to a database while its caller holds a transaction there (the guide
+        /// writer LD_EASY calls) writes through it: SQLite lets one connection at a time write a file, where SQL
+        /// Server locks only the rows.
+        /// </summary>
+        internal ADGenerico ConTransaccionAbierta()
+        {
+            lock (conTransaccion)
+            {
+                QuitarTerminadas();
+                var abierta = conTransaccion.Select(r => r.Target as ADGenerico)
+                    .LastOrDefault(a => a != null && string.Equals(a.rutaBase, rutaBase, StringComparison.OrdinalIgnoreCase));
+                return abierta ?? this;
+            }
         }
 
         public void Recuperar(DataTable tabla)
@@ -154,6 +187,28 @@ namespace EasySoft.LogicaDatos
                 throw new InvalidOperationException("No existe la tabla " + destino + ".");
         }
 
+        /// <summary>
+        /// INSERT INTO t VALUES (...) with no column list: SQL Server leaves out t's IDENTITY column (here the
+        /// INTEGER PRIMARY KEY AUTOINCREMENT one), so the statement gets the list of the other columns.
+        /// </summary>
+        private string SinIdentidad(string sentencia)
+        {
+            var m = System.Text.RegularExpressions.Regex.Match(sentencia, @"^\s*insert\s+into\s+(?:(\[[^\]]+\])\.)?(\[[^\]]+\]|\w+)\s+(?=values\b)",
+                System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            if (!m.Success) return sentencia;
+            string esquema = m.Groups[1].Success ? m.Groups[1].Value + "." : "";
+            string nombre = m.Groups[2].Value.Trim('[', ']');
+            var cmd = (SqliteCommand)Conexion().CreateCommand();
+            cmd.Transaction = TransaccionActiva();
+            cmd.CommandText = "SELECT sql FROM " + esquema + "sqlite_master WHERE type = 'table' AND name = @n COLLATE NOCASE";
+            cmd.Parameters.Add(new SqliteParameter("@n", nombre));
+            if (Convert.ToString(cmd.ExecuteScalar()).IndexOf("AUTOINCREMENT", StringComparison.OrdinalIgnoreCase) < 0)
+                return sentencia;
+            List<string> columnas, clave;
+            ColumnasDe(esquema + "[" + nombre + "]", out columnas, out clave);
+            return m.Value + "(" + string.Join(",", columnas.Except(clave).Select(c => "[" + c + "]")) + ") " + sentencia.Substring(m.Length);
+        }
+
         private SqliteTransaction TransaccionActiva()
         {
             return transaccion != null && !transaccion.Terminada ? transaccion.Interna : null;
@@ -167,6 +222,7 @@ namespace EasySoft.LogicaDatos
         {
             var origen = (ComandoSql)comando;
             var parametros = origen.Parameters.Cast<IDataParameter>().ToList();
+            bool mdy = TSql.LeeMdy(origen.CommandText);
             DataTable resultado = null;
             int afectadas = 0;
             foreach (string sentencia in TSql.Reescribir(origen.CommandText, origen.CommandType, BaseDatos))
@@ -178,12 +234,12 @@ namespace EasySoft.LogicaDatos
                 {
                     var cmd = (SqliteCommand)Conexion().CreateCommand();
                     cmd.Transaction = TransaccionActiva();
-                    cmd.CommandText = sentencia;
+                    cmd.CommandText = SinIdentidad(sentencia);
                     foreach (var p in parametros)
                     {
                         string nombre = p.ParameterName.StartsWith("@") ? p.ParameterName : "@" + p.ParameterName;
                         if (sentencia.IndexOf(nombre, StringComparison.OrdinalIgnoreCase) >= 0)
-                            cmd.Parameters.Add(new SqliteParameter(nombre, TSql.Valor(p.Value)));
+                            cmd.Parameters.Add(new SqliteParameter(nombre, TSql.Valor(mdy ? TSql.FechaMdy(p.Value) : p.Value)));
                     }
                     if (conResultado && resultado == null)
                     {

@@ -18,9 +18,47 @@ namespace EasySoft.LogicaDatos
         private static readonly Dictionary<string, string> Macros = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
         {
             { "object_id", "select rowid from sqlite_master where type in ('table', 'view') and name = nombre_tabla({0})" },
+            // EASY: the lots of a product received up to a day, latest expiry first (a table), and the lot of its
+            // latest receipt up to a day (a value).
+            { "FN_PL_Lote_Actualizada", "select rfl_lote as lote, rfl_fecha_cad as fecha_caducidad from [RM_RecibirDetalleFacturaLote] where rfl_codigo = {0} and date(rfl_fecha_registro) <= date({1}) order by rfl_fecha_cad desc" },
+            { "FN_PL_Lote", "select rfl_lote from [RM_RecibirDetalleFacturaLote] where rfl_codigo = {0} and date(rfl_fecha_registro) <= date({1}) order by rfl_fecha_registro desc limit 1" },
+            // YEAR, MONTH and DAY keep int affinity, so they compare with quoted numbers (MONTH(x) IN ('3')) as on SQL Server.
+            { "year", "cast(datepart('year', {0}) as integer)" },
+            { "month", "cast(datepart('month', {0}) as integer)" },
+            { "day", "cast(datepart('day', {0}) as integer)" },
+            // The shelves of an aisle after its active dispatch cuts in EASY: '' when it has no cut, '-1' when the
+            // cuts reach its last shelf, else 'next-last' (a cut A 01-02 of an aisle up to 05 gives '03-05').
+            { "LG_next_estante", "case when (select max(estantefin) from [EasyGestionEmpresarial].[tbl_UbicacionesCortes] where pasillo = {0} and estado = 'ACTIVO') is null then '' " +
+                "when (select max(estantefin) from [EasyGestionEmpresarial].[tbl_UbicacionesCortes] where pasillo = {0} and estado = 'ACTIVO') >= (select max(f_est) from (select substr(UB_DETAL, 1, 1) f_pas, substr(UB_DETAL, 3, 2) f_est from [UBICACION]) where f_pas = {0}) then '-1' " +
+                "else substr('0' || (cast((select max(estantefin) from [EasyGestionEmpresarial].[tbl_UbicacionesCortes] where pasillo = {0} and estado = 'ACTIVO') as integer) + 1), -2) || '-' || (select max(f_est) from (select substr(UB_DETAL, 1, 1) f_pas, substr(UB_DETAL, 3, 2) f_est from [UBICACION]) where f_pas = {0}) end" },
+            // Units of a product processed in a month and year (-1: none) at the aisles and shelves of the lists
+            // ('A,B,', quotes ignored), from transfers (TRD_CANF + TRD_CANFF) and from customer orders (P_CANFACTUR).
+            { "FN_PL_ObtenerUnidadesProcesadasTraspasos", "select ifnull(sum(f_cant), 0) from (select u.PR_COD f_cod, d.TRD_CANF + ifnull(d.TRD_CANFF, 0) f_cant, substr(u.UB_DETAL, 1, 1) f_pas, substr(u.UB_DETAL, 3, 2) f_est, c.TR_FECEM f_fec " +
+                "from [TRASPASOCAB] c join [TRASPASODET] d on c.TR_FOL = d.TR_FOL and c.TR_TIPOMOV = d.TR_TIPOMOV join [UBICACION] u on d.UB_ID = u.UB_ID) where f_cod = {4} " +
+                "and instr(',' || replace({0}, '''', ''), ',' || f_pas || ',') > 0 and instr(',' || replace({1}, '''', ''), ',' || f_est || ',') > 0 and month(f_fec) = cast({2} as integer) and year(f_fec) = cast({3} as integer)" },
+            { "FN_PL_ObtenerUnidadesProcesadasPedidos", "select ifnull(sum(f_cant), 0) from (select u.PR_COD f_cod, d.P_CANFACTUR f_cant, substr(u.UB_DETAL, 1, 1) f_pas, substr(u.UB_DETAL, 3, 2) f_est, c.PC_FECELAB f_fec " +
+                "from [PEDIDO_CAB] c join [PEDIDO_DET] d on c.PC_COD = d.PC_COD join [UBICACION] u on d.UB_ID = u.UB_ID) where f_cod = {4} " +
+                "and instr(',' || replace({0}, '''', ''), ',' || f_pas || ',') > 0 and instr(',' || replace({1}, '''', ''), ',' || f_est || ',') > 0 and month(f_fec) = cast({2} as integer) and year(f_fec) = cast({3} as integer)" },
+            // Lines and units of a transfer, a customer order and a consumption order (the dispatch cut lists). The
+            // arguments stand in a subquery over renamed columns, so they still name the caller's columns.
+            { "NoItemsTotal_TRA", "select count(*) from (select TR_FOL f_fol, TR_TIPOMOV f_tipo from [TRASPASODET]) where f_fol = {0} and f_tipo = {1}" },
+            { "FN_PL_NoArticulosTotalTraspaso", "select sum(f_cant) from (select TR_FOL f_fol, TR_TIPOMOV f_tipo, TRD_CAND f_cant from [TRASPASODET]) where f_fol = {0} and f_tipo = {1}" },
+            { "NoItemsTotal_PED", "select count(*) from (select PC_COD f_cod from [PEDIDO_DET]) where f_cod = {0}" },
+            { "FN_PL_NoArticulosTotalPedidos", "select sum(f_cant) from (select PC_COD f_cod, P_CANT f_cant from [PEDIDO_DET]) where f_cod = {0}" },
+            { "fn_noItemsTotal_OC", "select count(*) from (select ocd_NUMERO_ORDEN f_cod from [pl.tbl_ordenconsumoDet]) where f_cod = {0}" },
+            { "fn_pl_NoArticulosTotalOrdenC", "select sum(ifnull(convert('bigint', f_env / f_pos), 0)) from (select ocd_NUMERO_ORDEN f_cod, ocd_CANTIDAD_ENVIADA f_env, ocd_valor_pos f_pos from [pl.tbl_ordenconsumoDet]) where f_cod = {0}" },
+            // A locality's delivery by transport (1 when it has a transport hour, else 0) and its picking priority (its
+            // picking order), for the lists of the next movements of a picker.
+            { "LG_entrega_transporte", "select count(*) from (select id f_id from [tbl_localidad] where hora_transporte is not null) where f_id = {0}" },
+            { "FN_PL_ObtenerPrioridadPicking", "select f_orden from (select id f_id, loc_orden_picking f_orden from [tbl_localidad]) where f_id = {0}" },
+            // The parametrisations of a special client (table-valued: one row, ceh_parametrizacion_cliente, null when none).
+            { "fn_DescripcionClienteEspecial", "select group_concat(f_par, ', ') ceh_parametrizacion_cliente from (select pce_codigo_cliente f_cli, pce_parametrizacion f_par from [pl.tbl_ParametrizacionClientesEspeciales]) where f_cli = {0}" },
+            // Where the year starts in a pouch label's code ('VF' + pouch number + year, as 'VF1532024'), counted after
+            // its two-letter type: the year is its last four characters.
+            { "fn_ObtenerIndiceAnio", "length({0}) - 5" },
         };
 
-        private static readonly string[] Nativas = { "getdate", "len", "year", "month", "day", "convert", "datepart", "dateadd", "datediff", "ifnull", "isnull" };
+        private static readonly string[] Nativas = { "getdate", "len", "year", "month", "day", "convert", "datepart", "dateadd", "datediff", "ifnull", "isnull", "stuff" };
 
         public static bool EsConocida(string nombre)
         {
@@ -31,7 +69,7 @@ namespace EasySoft.LogicaDatos
         {
             if (registradas) return;
             registradas = true;
-            foreach (var tipo in new[] { typeof(FnGetDate), typeof(FnLen), typeof(FnYear), typeof(FnMonth), typeof(FnDay), typeof(FnConvert2), typeof(FnConvert3), typeof(FnDatePart), typeof(FnDateAdd), typeof(FnDateDiff), typeof(FnNombreTabla) })
+            foreach (var tipo in new[] { typeof(FnGetDate), typeof(FnLen), typeof(FnYear), typeof(FnMonth), typeof(FnDay), typeof(FnConvert2), typeof(FnConvert3), typeof(FnDatePart), typeof(FnDateAdd), typeof(FnDateDiff), typeof(FnNombreTabla), typeof(FnStuff) })
                 SqliteFunction.RegisterFunction(tipo);
         }
 
@@ -275,6 +313,20 @@ namespace EasySoft.LogicaDatos
     internal sealed class FnDateDiff : SqliteFunction
     {
         public override object Invoke(object[] args) { return Funciones.DateDiff(args[0], args[1], args[2]); }
+    }
+
+    /// <summary>STUFF(text, start, length, insert): the text with length characters from start (1-based) replaced.</summary>
+    [SqliteFunction(Name = "stuff", Arguments = 4, FuncType = FunctionType.Scalar)]
+    internal sealed class FnStuff : SqliteFunction
+    {
+        public override object Invoke(object[] args)
+        {
+            if (args.Take(3).Any(a => a == null || a is DBNull)) return null;
+            string texto = Convert.ToString(args[0], CultureInfo.InvariantCulture);
+            int inicio = Convert.ToInt32(args[1]), largo = Convert.ToInt32(args[2]);
+            if (inicio < 1 || inicio > texto.Length || largo < 0) return null;
+            return texto.Substring(0, inicio - 1) + Convert.ToString(args[3], CultureInfo.InvariantCulture) + texto.Substring(Math.Min(texto.Length, inicio - 1 + largo));
+        }
     }
 
     /// <summary>The SQLite name of a table named as T-SQL writes it (for OBJECT_ID).</summary>
