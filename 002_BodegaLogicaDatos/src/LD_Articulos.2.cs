@@ -116,7 +116,7 @@ namespace Bodega.LogicaDatos
                         // the DLL in rutaPL and called with the company's pes_ip_url. Loading from
                         // bytes leaves the DLL file unlocked. The method must take two strings and
                         // return a DataTable, or the cast throws.
-                        byte[] ensamblado = File.ReadAllBytes(Path.Combine(rutaPL, "Bodega.LogicaNegocios.dll"));
+                        byte[] ensamblado = File.ReadAllBytes(rutaPL + "\\Bodega.LogicaNegocios.dll");
                         Assembly asm = Assembly.Load(ensamblado);
                         Type tipo2 = asm.GetType("Bodega.LogicaNegocios.LN_EASY");
                         Object instancia = Activator.CreateInstance(tipo2);

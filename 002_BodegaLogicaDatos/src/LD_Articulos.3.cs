@@ -127,7 +127,7 @@ namespace Bodega.LogicaDatos
                     {
                         // The DLL under rutaPL is read as bytes and loaded with
                         // Assembly.Load(byte[]), which does not keep the file open.
-                        byte[] buffer = File.ReadAllBytes(Path.Combine(rutaPL, "Bodega.LogicaNegocios.dll"));
+                        byte[] buffer = File.ReadAllBytes(rutaPL + "\\Bodega.LogicaNegocios.dll");
                         Assembly driverAssembly = Assembly.Load(buffer);
                         Type driverType = driverAssembly.GetType("Bodega.LogicaNegocios.LN_EASY");
                         object driver = Activator.CreateInstance(driverType);
