@@ -22,62 +22,56 @@ namespace Bodega.Tests
                 "[pl].[tbl_AdministracionPacksCab] [pl].[tbl_AdministracionPacksDet] [pl].[tbl_AdministracionContenedores] [pl].[tbl_AsignacionMovimientosPack] " +
                 "[pl].[tbl_ControlDespachoPacks] farmaControlValijas.dbo.tbl_valija farmaControlValijas.dbo.tbl_envio_valija").Split(' ').Select(t => "DELETE FROM " + t).ToArray());
             foreach (var filas in new[] {
-                Filas("ZONA", "ID_ZONA, Z_DESC", "1, 'NORTE'", "2, 'SUR'"), Filas("ETIQUETAS_GUIAS_ZONAS", "id_zona, estado", "1, 'ACTIVO'"),
-                Filas("trst_tipos", "nombre, color", "'CAMION', 'ROJO'"),
-                Filas("tbl_localidad", "id, nombre, id_zona, estado, hora_picking, des_codigo, t_lunes", "10, 'QUITO', 1, 'ACTIVO', '08:00', 5, 'CAMION'",
+                TraspasosTests.Filas("ZONA", "ID_ZONA, Z_DESC", "1, 'NORTE'", "2, 'SUR'"), TraspasosTests.Filas("ETIQUETAS_GUIAS_ZONAS", "id_zona, estado", "1, 'ACTIVO'"),
+                TraspasosTests.Filas("trst_tipos", "nombre, color", "'CAMION', 'ROJO'"),
+                TraspasosTests.Filas("tbl_localidad", "id, nombre, id_zona, estado, hora_picking, des_codigo, t_lunes", "10, 'QUITO', 1, 'ACTIVO', '08:00', 5, 'CAMION'",
                     "11, 'IBARRA', 1, 'ACTIVO', '09:30', NULL, NULL", "12, 'TULCAN', 1, 'ACTIVO', '08:00', NULL, NULL", "13, 'LOJA', 2, 'INACTIVO', '07:00', NULL, NULL",
                     "14, 'CUENCA', 2, 'ACTIVO', '10:00', NULL, NULL"),
-                Filas("ASIGNACION_ZONA_TRASPASOS", "AZT_OFICINA, AZT_NOMBRE, AZT_ZONA, AZT_DIRECCION1, ofi_empresa, id_localidad",
+                TraspasosTests.Filas("ASIGNACION_ZONA_TRASPASOS", "AZT_OFICINA, AZT_NOMBRE, AZT_ZONA, AZT_DIRECCION1, ofi_empresa, id_localidad",
                     "'F01', 'FARMACIA CENTRO', 1, 'AV AMAZONAS', 'FAR', 10", "'F02', 'FARMACIA SUR', 2, 'AV LOJA', 'FAR', 13"),
-                Filas("CLIENTE", "COD_CLI, CLI_RAZON, CLI_NOMBFAN", "'C1', 'CLIENTE UNO', 'FANTASIA UNO'"),
-                Filas("DIR_CLI", "COD_CLI, ID_DIR, DIR_DETALL, DIR_CIUDAD, DIR_TELFCTO, ID_ZONA", "'C1', 1, 'CALLE 1', 'QUITO', '022222', 1"),
-                Filas("TRST_PROPIETARIOS", "p_cod, p_nombre, estado, pro_imprime_etiqueta", "1, 'TRANSANDES', 'ACTIVO', 'S'", "2, 'OTRO', 'INACTIVO', 'N'"),
-                Filas("TRST_VEHICULOS", "v_cod, v_placa, p_cod", "7, 'PBA-123', 1"), Filas("TRST_CHOFERES", "chf_cod, p_cod, chf_nombre", "'CH1', 1, 'JUAN PEREZ'"),
-                Filas("TRST_GUIA", "G_COD, G_FECHA, V_COD, CHF_COD, G_ESTADO, tg_fecha_apertura_cierre", "100, '2024-03-05 10:00:00', 7, 'CH1', 'E', '2024-03-05 11:00:00'"),
-                Filas("TRST_GUIADET", "G_COD, TRST_MOV, TRST_TRANSACCION, impreso", "100, 'P1', 'P', 'S'", "100, 'TF1', 'TA', NULL", "100, 'OC1', 'OC', NULL",
+                TraspasosTests.Filas("CLIENTE", "COD_CLI, CLI_RAZON, CLI_NOMBFAN", "'C1', 'CLIENTE UNO', 'FANTASIA UNO'"),
+                TraspasosTests.Filas("DIR_CLI", "COD_CLI, ID_DIR, DIR_DETALL, DIR_CIUDAD, DIR_TELFCTO, ID_ZONA", "'C1', 1, 'CALLE 1', 'QUITO', '022222', 1"),
+                TraspasosTests.Filas("TRST_PROPIETARIOS", "p_cod, p_nombre, estado, pro_imprime_etiqueta", "1, 'TRANSANDES', 'ACTIVO', 'S'", "2, 'OTRO', 'INACTIVO', 'N'"),
+                TraspasosTests.Filas("TRST_VEHICULOS", "v_cod, v_placa, p_cod", "7, 'PBA-123', 1"), TraspasosTests.Filas("TRST_CHOFERES", "chf_cod, p_cod, chf_nombre", "'CH1', 1, 'JUAN PEREZ'"),
+                TraspasosTests.Filas("TRST_GUIA", "G_COD, G_FECHA, V_COD, CHF_COD, G_ESTADO, tg_fecha_apertura_cierre", "100, '2024-03-05 10:00:00', 7, 'CH1', 'E', '2024-03-05 11:00:00'"),
+                TraspasosTests.Filas("TRST_GUIADET", "G_COD, TRST_MOV, TRST_TRANSACCION, impreso", "100, 'P1', 'P', 'S'", "100, 'TF1', 'TA', NULL", "100, 'OC1', 'OC', NULL",
                     "100, 'EM1', 'EM', NULL", "100, '900', 'VF', NULL"),
-                Filas("PEDIDO_CAB", "PC_COD, PC_FECELAB, COD_CLI, PC_DIRCOD, P_ZONA, P_IDLOCALIDAD", "'P1', '2024-03-04 09:00:00', 'C1', 1, 1, 10"),
-                Filas("TRASPASOCAB", "TR_FOL, TR_TIPOMOV, TR_FECEM, ID_BODEGA, TR_NOMBODH, TR_DIRBODH, TR_CIUDAD, ID_ZONA, TR_IDLOCALIDAD",
+                TraspasosTests.Filas("PEDIDO_CAB", "PC_COD, PC_FECELAB, COD_CLI, PC_DIRCOD, P_ZONA, P_IDLOCALIDAD", "'P1', '2024-03-04 09:00:00', 'C1', 1, 1, 10"),
+                TraspasosTests.Filas("TRASPASOCAB", "TR_FOL, TR_TIPOMOV, TR_FECEM, ID_BODEGA, TR_NOMBODH, TR_DIRBODH, TR_CIUDAD, ID_ZONA, TR_IDLOCALIDAD",
                     "'TF1', 'TA', '2024-03-04 08:00:00', 'F01', 'FARMACIA CENTRO', 'AV AMAZONAS', 'QUITO', 1, 10", "'TF2', 'TA', NULL, 'F01', NULL, NULL, NULL, 1, NULL"),
-                Filas("CONTROL_TRST", "TRST_MOV, TRST_TRANSACCION, TRST_ESTADO, TRST_FECHA, TRST_OBS, TRST_HOJA_RUTA", "'P1', 'P', 'T', '2024-03-05 10:30:00', NULL, NULL",
+                TraspasosTests.Filas("CONTROL_TRST", "TRST_MOV, TRST_TRANSACCION, TRST_ESTADO, TRST_FECHA, TRST_OBS, TRST_HOJA_RUTA", "'P1', 'P', 'T', '2024-03-05 10:30:00', NULL, NULL",
                     "'TF1', 'TA', 'T', GETDATE(), NULL, NULL", "'TF2', 'TA', 'T', GETDATE() - 1, NULL, NULL", "'P2', 'P', 'E', GETDATE(), NULL, NULL", "'900', 'VF', 'E', GETDATE(), 'VF55', 100"),
-                Filas("CONTROL_PED", "PC_COD, FEC_INI", "'P1', '2024-03-04 12:00:00'"), Filas("PICKING", "P_FOL, US_LOGIN, P_FECHAINI, P_TIPO", "'P1', 'ana', '2024-03-04 10:00:00', 'P'"),
-                Filas("PL_PAR_AmbienteEmpresa", "parm_tipo_movimiento, parm_movimiento, parm_estado, parm_tipo_origen", "'TA', 'TRASPASOS', 'A', 'PA'", "'P', 'PEDIDOS', 'A', 'P'"),
-                Filas("PL_SolicitudDespacho", "psd_codigo, psd_tipo_documento, psd_tipo_solicitud, psd_codigo_destino, psd_nombre_destino", "'EM1', 'EM', 'O', 'X9', 'DESTINO MANUAL'"),
-                Filas("TRST_DATOSRUTA", "codigo, numero_guia, tipo, fecha_hora, propietario, chofer, cliente, estado", "1, 100, 'SALIDA', '2024-03-05 12:00:00', 1, 'CH1', 'C1', 'ACTIVO'",
+                TraspasosTests.Filas("CONTROL_PED", "PC_COD, FEC_INI", "'P1', '2024-03-04 12:00:00'"), TraspasosTests.Filas("PICKING", "P_FOL, US_LOGIN, P_FECHAINI, P_TIPO", "'P1', 'ana', '2024-03-04 10:00:00', 'P'"),
+                TraspasosTests.Filas("PL_PAR_AmbienteEmpresa", "parm_tipo_movimiento, parm_movimiento, parm_estado, parm_tipo_origen", "'TA', 'TRASPASOS', 'A', 'PA'", "'P', 'PEDIDOS', 'A', 'P'"),
+                TraspasosTests.Filas("PL_SolicitudDespacho", "psd_codigo, psd_tipo_documento, psd_tipo_solicitud, psd_codigo_destino, psd_nombre_destino", "'EM1', 'EM', 'O', 'X9', 'DESTINO MANUAL'"),
+                TraspasosTests.Filas("TRST_DATOSRUTA", "codigo, numero_guia, tipo, fecha_hora, propietario, chofer, cliente, estado", "1, 100, 'SALIDA', '2024-03-05 12:00:00', 1, 'CH1', 'C1', 'ACTIVO'",
                     "2, 100, 'LLEGADA', '2024-03-05 15:00:00', 1, 'CH1', 'C1', 'ACTIVO'"),
-                Filas("TRST_INGRESO_PDTR", "movimiento, tipo", "'P1', 'P'"),
-                Filas("TRST_PAR_EstadoValijas", "ev_codigoEstadoV, ev_nombreEstadoV, ev_estadoV", "1, 'ENVIADA', 'ACTIVO'", "2, 'PERDIDA', 'INACTIVO'"),
-                Filas("CONTADORES", "NombreTabla, Tipo, Contador", "'TRST_DATOSRUTA', 'TRST_DATOSRUTA', 5", "'tblnovedades', 'NOVEDADES', 10",
+                TraspasosTests.Filas("TRST_INGRESO_PDTR", "movimiento, tipo", "'P1', 'P'"),
+                TraspasosTests.Filas("TRST_PAR_EstadoValijas", "ev_codigoEstadoV, ev_nombreEstadoV, ev_estadoV", "1, 'ENVIADA', 'ACTIVO'", "2, 'PERDIDA', 'INACTIVO'"),
+                TraspasosTests.Filas("CONTADORES", "NombreTabla, Tipo, Contador", "'TRST_DATOSRUTA', 'TRST_DATOSRUTA', 5", "'tblnovedades', 'NOVEDADES', 10",
                     "'PL_GuiasEtiquetasImpresas', 'IMPRIMIR_GUIAS', 500", "'PL_PAR_SecuencialEmpresaEnvio', 'Secuencial', 41"),
-                Filas("PL_DevolucionFarmaciaRuta", "pdf_id_devolucion_farmacia, pdf_id_devolucion, pdf_id_oficina, pdf_id_sucursal, pdf_id_bodega, pdf_id_causa, pdf_id_tipo_movimiento, " +
+                TraspasosTests.Filas("PL_DevolucionFarmaciaRuta", "pdf_id_devolucion_farmacia, pdf_id_devolucion, pdf_id_oficina, pdf_id_sucursal, pdf_id_bodega, pdf_id_causa, pdf_id_tipo_movimiento, " +
                     "pdf_estado_transporte, pdf_num_guia", "1, 7, 'F01', '001', 'B1', 'CA', 'DF', 'CREADO', 0", "2, 8, 'F01', '001', 'B1', 'CA', 'DF', 'IMPRESO', 100"),
-                Filas("PL_GuiasEtiquetasImpresas", "gim_codigo, gim_secuencial, p_cod, G_COD, gim_numero_movimiento, gim_tipo_movimiento, gim_id_cliente, gim_usuario_modifica, gim_id_localidad",
+                TraspasosTests.Filas("PL_GuiasEtiquetasImpresas", "gim_codigo, gim_secuencial, p_cod, G_COD, gim_numero_movimiento, gim_tipo_movimiento, gim_id_cliente, gim_usuario_modifica, gim_id_localidad",
                     "499, 1100, 1, 100, '900', 'VF', 'F01', 'VF552024', 10"),
-                Filas("PL_PAR_SecuencialEmpresaEnvio", "sec_codigo, p_cod, sec_fecha_inicio, sec_fecha_fin, sec_rango_inicial, sec_rango_final, sec_contador, sec_numero_etiquetas, " +
+                TraspasosTests.Filas("PL_PAR_SecuencialEmpresaEnvio", "sec_codigo, p_cod, sec_fecha_inicio, sec_fecha_fin, sec_rango_inicial, sec_rango_final, sec_contador, sec_numero_etiquetas, " +
                     "sec_centro_costo_externo, sec_estado", "1, 1, '2024-01-01', '2024-12-31', 1000, 2000, 1200, 2, 'CC-EXT', 'A'"),
-                Filas("PL_Agencia", "ag_codigo, ag_nombre", "3, 'AGENCIA QUITO'"), Filas("PL_Destino", "des_codigo, des_nombre, ag_codigo", "5, 'DESTINO NORTE', 3"),
-                Filas("PL_LocalidadDestino", "ld_id_localidad, ld_id_destino, ld_id_propietario, ld_nombre_corto", "10, 5, 1, 'UIO'"),
-                Filas("[pl].[tbl_AdministracionContenedores]", "tac_id, tac_codigo_contenedor, tac_estado_contenedor", "3, 'C-1', 'D'"),
-                Filas("farmaControlValijas.dbo.tbl_valija", "id_valija, id_farmacia", "55, 'F01'"), Filas("farmaControlValijas.dbo.tbl_envio_valija", "id_envio_valija, id_valija", "900, 55") })
+                TraspasosTests.Filas("PL_Agencia", "ag_codigo, ag_nombre", "3, 'AGENCIA QUITO'"), TraspasosTests.Filas("PL_Destino", "des_codigo, des_nombre, ag_codigo", "5, 'DESTINO NORTE', 3"),
+                TraspasosTests.Filas("PL_LocalidadDestino", "ld_id_localidad, ld_id_destino, ld_id_propietario, ld_nombre_corto", "10, 5, 1, 'UIO'"),
+                TraspasosTests.Filas("[pl].[tbl_AdministracionContenedores]", "tac_id, tac_codigo_contenedor, tac_estado_contenedor", "3, 'C-1', 'D'"),
+                TraspasosTests.Filas("farmaControlValijas.dbo.tbl_valija", "id_valija, id_farmacia", "55, 'F01'"), TraspasosTests.Filas("farmaControlValijas.dbo.tbl_envio_valija", "id_envio_valija, id_valija", "900, 55") })
                 Datos.Bodega.Ejecutar(filas);
             Datos.Easy.Ejecutar("DELETE FROM tbl_ordenconsumo", "DELETE FROM Oficina", "DELETE FROM EasyContabilidad.dbo.CTCOSTO", "DELETE FROM tbl_maestrofact",
                 "DELETE FROM tbl_maestromovinvent", "DELETE FROM PV_CAB_DEVFARMACIAS");
             foreach (var filas in new[] {
-                Filas("tbl_ordenconsumo", "numero_orden, estado, centro_gestion, cajas, fundas, pacas, zona, ciudad, nombre_oficina", "'OC1', 'DESPACHADO', 'CC1', 1, 2, 0, 1, 'QUITO', 'FARMACIA CENTRO'"),
-                Filas("Oficina", "Oficina, Direccion1, Telefono1, Telefono2", "'F01', 'AV AMAZONAS', '099', '12'"),
-                Filas("EasyContabilidad.dbo.CTCOSTO", "ctcosto, oficina, descripcion", "'CC1', 'F01', 'CENTRO F01'"),
-                Filas("tbl_maestrofact", "Serie_Factura, tipo_documento, oficina, numeropedido, NombreTransporte, totalfactura", "'001-001-1', 'F', '001', 'PED1', NULL, 50",
+                TraspasosTests.Filas("tbl_ordenconsumo", "numero_orden, estado, centro_gestion, cajas, fundas, pacas, zona, ciudad, nombre_oficina", "'OC1', 'DESPACHADO', 'CC1', 1, 2, 0, 1, 'QUITO', 'FARMACIA CENTRO'"),
+                TraspasosTests.Filas("Oficina", "Oficina, Direccion1, Telefono1, Telefono2", "'F01', 'AV AMAZONAS', '099', '12'"),
+                TraspasosTests.Filas("EasyContabilidad.dbo.CTCOSTO", "ctcosto, oficina, descripcion", "'CC1', 'F01', 'CENTRO F01'"),
+                TraspasosTests.Filas("tbl_maestrofact", "Serie_Factura, tipo_documento, oficina, numeropedido, NombreTransporte, totalfactura", "'001-001-1', 'F', '001', 'PED1', NULL, 50",
                     "'001-002-9', 'D', '001', NULL, '001-001-1', 20"),
-                Filas("tbl_maestromovinvent", "numero_doc_inv, Serie_Factura, fecha_mov", "'DV7', '001-003-4', '2024-03-06'"),
-                Filas("PV_CAB_DEVFARMACIAS", "IDDEVOLUCIONES, IDBODEGA, NOMBRE_OFICINA, NUMERO_FACTURA, FECHA_DEVOLUCION, estado", "7, 'F01', 'FARMACIA CENTRO', 'DV7', '2024-03-05', 'RETIRADO'") })
+                TraspasosTests.Filas("tbl_maestromovinvent", "numero_doc_inv, Serie_Factura, fecha_mov", "'DV7', '001-003-4', '2024-03-06'"),
+                TraspasosTests.Filas("PV_CAB_DEVFARMACIAS", "IDDEVOLUCIONES, IDBODEGA, NOMBRE_OFICINA, NUMERO_FACTURA, FECHA_DEVOLUCION, estado", "7, 'F01', 'FARMACIA CENTRO', 'DV7', '2024-03-05', 'RETIRADO'") })
                 Datos.Easy.Ejecutar(filas);
-        }
-
-        /// <summary>INSERT INTO tabla (columnas) VALUES (fila), for each row.</summary>
-        private static string[] Filas(string tabla, string columnas, params string[] filas)
-        {
-            return filas.Select(f => "INSERT INTO " + tabla + " (" + columnas + ") VALUES (" + f + ")").ToArray();
         }
 
         private static string Valor(string sql)
