@@ -579,11 +579,11 @@ namespace Bodega.LogicaDatos
                 foreach (DataRow fila in dtIncentivosPicking.Rows)
                 {
                     IDbCommand comando = CrearComando(fila["Accion"].ToString() == "A"
-                        ? "UPDATE dbo.PL_IncentivosPicking SET pip_usuario_certificado=@pip_usuario_certificado, pip_fecha_certificado=@pip_fecha_certificado, " +
+                        ? "SET LANGUAGE english UPDATE dbo.PL_IncentivosPicking SET pip_usuario_certificado=@pip_usuario_certificado, pip_fecha_certificado=@pip_fecha_certificado, " +
                           "pip_error_articulos_mas=@pip_error_articulos_mas, pip_error_no_articulos=@pip_error_no_articulos, pip_total_errores=@pip_total_errores " +
                           "WHERE pip_numero_movimiento=@pip_numero_movimiento AND pip_tipo_movimiento=@pip_tipo_movimiento " +
                           "AND pip_codigo_articulo=@pip_codigo_articulo AND pip_codigo_barra_articulo=@pip_codigo_barra_articulo"
-                        : "INSERT INTO dbo.PL_IncentivosPicking (" + string.Join(",", columnas) + ") VALUES (@" + string.Join(",@", columnas) + ")", CommandType.Text);
+                        : "SET LANGUAGE english INSERT INTO dbo.PL_IncentivosPicking (" + string.Join(",", columnas) + ") VALUES (@" + string.Join(",@", columnas) + ")", CommandType.Text);
                     foreach (string columna in columnas)
                         comando.Parameters.Add(new SqlParameter("@" + columna, fila[columna].ToString()));
                     EjecutarNoQuery(comando);

@@ -45,9 +45,16 @@ namespace EasySoft.LogicaDatos
             if (tipo == CommandType.StoredProcedure)
                 return new[] { "EXEC " + sql };
             var resultado = new List<string>();
+            bool mdy = LeeMdy(sql);
             foreach (var sentencia in Variables(Condicionales(Dividir(VariablesTabla(QuitarSugerencias(Tokens(sql)))))))
             {
                 if (sentencia.Count == 0) continue;
+                if (mdy)
+                    foreach (var tok in sentencia.Where(t => t.Tipo == Tipo.Cadena && t.Texto.Length > 2))
+                    {
+                        object fecha = FechaMdy(tok.Texto.Substring(1, tok.Texto.Length - 2));
+                        if (fecha is DateTime) tok.Texto = "'" + Valor(fecha) + "'";
+                    }
                 if (sentencia[0].Es("SET") && sentencia.Count > 1 && (sentencia[1].Es("LANGUAGE") || sentencia[1].Es("DATEFORMAT") || sentencia[1].Es("NOCOUNT")))
                     continue;
                 if (sentencia[0].Es("EXEC") || sentencia[0].Es("EXECUTE"))
@@ -81,10 +88,13 @@ namespace EasySoft.LogicaDatos
             return Nombre(toks[0].Partes, baseDatos, true);
         }
 
-        /// <summary>SET LANGUAGE english (or us_english) in a batch: SQL Server then reads text dates as month/day/year.</summary>
+        /// <summary>
+        /// SET LANGUAGE english (or us_english, quoted or not) in a batch: SQL Server then reads text dates, parameters
+        /// and literals alike, as month/day/year.
+        /// </summary>
         public static bool LeeMdy(string sql)
         {
-            return Regex.IsMatch(sql ?? "", @"\bSET\s+LANGUAGE\s+(us_)?english\b", RegexOptions.IgnoreCase);
+            return Regex.IsMatch(sql ?? "", @"\bSET\s+LANGUAGE\s+['\[]?(us_)?english\b", RegexOptions.IgnoreCase);
         }
 
         /// <summary>Text holding a month/day/year date (as DateTime.ToString() writes it) as that date; anything else as it is.</summary>

@@ -90,9 +90,11 @@ namespace Bodega.Tests
             Assert.Equal("A3|0|A1|2|A3|12", Col(ln.TraspasosSiguientesUsuario("10", "A|B", "01", "02", "3", "0"), "TR_FOL", "orden"));
             Assert.Equal("A3|0|A2|1|A3|3", Col(ln.TraspasosSiguientesUsuarioExpress("10", "A", "01", "02", "10", "1"), "TR_FOL", "orden"));
             // By units down and up, and by priority and locality (Z).
-            Assert.Equal("A1|15|A3|7|A2|3|A3|0", C4(ln.TraspasosSiguientesUsuarioMayorMenor, "cantidad"));
+            // Larger first: the urgent transfers (priority 0/1) still come first, also when fewer are asked than the list holds.
+            Assert.Equal("A3|10000|A1|15|A3|7|A2|3", C4(ln.TraspasosSiguientesUsuarioMayorMenor, "cantidad"));
+            Assert.Equal("A3|A1", Col(ln.TraspasosSiguientesUsuarioMayorMenor("2", "A", "01", "02"), "TR_FOL"));
+            Assert.Equal("A3|12|A3|3|A1|2", Col(ln.TraspasosSiguientesUsuarioMayorMenorZ("3", "A", "01", "02"), "TR_FOL", "orden"));
             Assert.Equal("A3|0|A2|3|A3|7|A1|15", C4(ln.TraspasosSiguientesUsuarioMenorMayor, "cantidad"));
-            Assert.Equal("A1|2|A2|1|A3|12|A3|3", C4(ln.TraspasosSiguientesUsuarioMayorMenorZ, "orden"));
             Assert.Equal("A3|3|A3|12|A2|1|A1|2", C4(ln.TraspasosSiguientesUsuarioMenorMayorZ, "orden"));
             Assert.Equal("A3|10000|A1|15|A3|7|A2|3", C6(ln.TraspasosSiguientesUsuarioMayorMenorEx, "CantidadItems"));
             Assert.Equal("A3|0|A2|3|A3|7|A1|15", C6(ln.TraspasosSiguientesUsuarioMenorMayorEx, "CantidadItems"));

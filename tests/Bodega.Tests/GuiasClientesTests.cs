@@ -87,8 +87,9 @@ namespace Bodega.Tests
             Assert.Equal("60", Fila("select Contador from CONTADORES where NombreTabla = 'PL_SolicitudDespacho'"));
 
             // Printed (T) with user and date, or the state given.
-            Assert.Equal("OK", ln.guiasm_actualizarSolicitud("57", "ana", "2024-03-05 10:00:00", null));
-            Assert.Equal("OK", ln.guiasm_actualizarSolicitud("58", "eva", "2024-03-06 11:00:00", null, "R"));
+            Assert.Equal("OK", ln.guiasm_actualizarSolicitud("57", "ana", "3/5/2024 10:00:00 AM", null));
+            Assert.Equal("OK", ln.guiasm_actualizarSolicitud("58", "eva", "6/17/2026 8:00:00 AM", null, "R"));
+            Assert.Equal(new DateTime(2026, 6, 17, 8, 0, 0), ln.guiasm_obtenerGuiasManuales("58", "R").Rows[0]["psd_fecha_modifica"]);
             Assert.Equal("57:T:S:ana|58:R:S:eva", Fila("select group_concat(psd_codigo || ':' || psd_estado || ':' || psd_estado_impresion || ':' || psd_usuario_modifica, '|') from PL_SolicitudDespacho where psd_codigo in ('57', '58')"));
             Assert.Equal("OK", ln.guiasm_GuardarTabla(Tabla("PL_PAR_ArticulosGuiaManual", "pag_codigo_articulo pag_nombre_articulo pag_estado", 3, "INSUMOS", "A")));
             Assert.Equal(3, ln.guiasm_TiposArticulos().Rows.Count);

@@ -148,10 +148,13 @@ namespace Bodega.Tests
 
             // With picking incentives: the picking is closed by the header's user, the new error row takes the picker from PICKING.
             var incentivos = T(B, "PL_IncentivosPicking", "pip_numero_movimiento", "pip_numero_movimiento", "P3", "pip_tipo_movimiento", "P", "pip_codigo_articulo", "A3",
-                "pip_codigo_barra_articulo", "7863", "pip_usuario_certificado", "eva", "pip_error_articulos_mas", 1, "pip_error_no_articulos", 0, "pip_total_errores", 1);
+                "pip_codigo_barra_articulo", "7863", "pip_usuario_certificado", "eva", "pip_fecha_certificado", new DateTime(2026, 6, 17, 8, 0, 0), "pip_error_articulos_mas", 1, "pip_error_no_articulos", 0, "pip_total_errores", 1);
             incentivos.Columns.Add("Accion");
             Assert.Equal("OK", ln.ModificarPedido(cab("P3"), lineas.Clone(), control.Clone(), orden("P3"), ordenDet, incentivos));
             Assert.Equal("ana|1", V("SELECT pip_usuario_picking || '|' || pip_total_errores FROM PL_IncentivosPicking WHERE pip_numero_movimiento = 'P3'"));
+            // Its dates are stored as dates, read month first as the caller's text gives them.
+            var leido = new LN_Articulos().obtenerIncentivoPicking("P3", "P").Rows[0];
+            Assert.Equal(DateTime.Parse(Antier) + "|" + new DateTime(2026, 6, 17, 8, 0, 0), leido["pip_fecha_picking"] + "|" + leido["pip_fecha_certificado"]);
             Assert.Equal("C|disp", V("SELECT pkg_estado_apertura || '|' || pkg_usuario_apertura FROM PICKING WHERE P_FOL = 'P3'"));
             Con(incentivos, "PL_IncentivosPicking", "pip_numero_movimiento", incentivos.Rows[0], "Accion", "A", "pip_total_errores", 3);
             Assert.Equal("OK", ln.ModificarPedido(cab("P3"), lineas.Clone(), control.Clone(), orden("P3"), ordenDet, incentivos));

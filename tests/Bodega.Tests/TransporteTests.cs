@@ -324,19 +324,19 @@ namespace Bodega.Tests
             var pendientes = a.obtenerDatosAEnviar("", "TA");
             Assert.Equal("EM1,OC1,P1,TF1", Lista(pendientes, "NumMov"));
             Assert.Equal("F01|FARMACIA CENTRO|099| ext.12|10", Campos(pendientes.Rows.Cast<DataRow>().Single(r => (string)r["NumMov"] == "TF1"), "id_cliente nombre Telefono1 Telefono2 idLocalidad"));
-            Assert.Equal("CC-EXT", a.obtenerSecuencial("1", "2024-03-10").Rows[0]["sec_centro_costo_externo"]);
+            Assert.Equal("CC-EXT", a.obtenerSecuencial("1", "03/10/2024").Rows[0]["sec_centro_costo_externo"]);
 
             // Labels numbered from the label counter and the carrier's range, each row's gim_secuencial an offset.
             Func<DataTable> etiquetas = () => Datos.Tabla("e", "gim_Codigo gim_secuencial p_cod G_COD gim_numero_movimiento gim_tipo_movimiento gim_codigo_remitente gim_id_localidad",
                 new object[] { 0L, 1L, 1, 100, "TF1", "TA", "", 10 }, new object[] { 0L, 2L, 1, 100, "P1", "P", "", 10 });
             var movimientos = Datos.Tabla("m", "NumMov", new object[] { "TF1" }, new object[] { "P1" });
-            Assert.Equal("OK|1202", a.guardarEtiquetasImpresar(etiquetas(), "1", "2024-03-10", movimientos));
+            Assert.Equal("OK|1202", a.guardarEtiquetasImpresar(etiquetas(), "1", "03/10/2024", movimientos));
             Assert.Equal("502|1202", Valor("select (select Contador from CONTADORES where NombreTabla = 'PL_GuiasEtiquetasImpresas') || '|' || (select sec_contador from PL_PAR_SecuencialEmpresaEnvio)"));
             Assert.Equal("501|1201|CC-EXT", Valor("select gim_codigo || '|' || gim_secuencial || '|' || gim_codigo_remitente from PL_GuiasEtiquetasImpresas where gim_numero_movimiento = 'TF1'"));
             Assert.Equal("EM1,OC1", Lista(a.obtenerDatosAEnviar("", "TA"), "NumMov"));
             // A range counter on a number a label already carries saves nothing.
             Datos.Bodega.Ejecutar("UPDATE PL_PAR_SecuencialEmpresaEnvio SET sec_contador = 1201");
-            Assert.StartsWith("El secuencial 1201 ya existe en la Hoja de Ruta 100", a.guardarEtiquetasImpresar(etiquetas(), "1", "2024-03-10", movimientos));
+            Assert.StartsWith("El secuencial 1201 ya existe en la Hoja de Ruta 100", a.guardarEtiquetasImpresar(etiquetas(), "1", "03/10/2024", movimientos));
             Assert.Equal("3", Valor("select count(*) from PL_GuiasEtiquetasImpresas"));
 
             Assert.Equal("TF1|F01|FARMACIA CENTRO|QUITO|099", Lista(a.obtenerDatosReImprimir("501"), "NumMov id_cliente nombre Ciudad Telefono1"));
@@ -359,9 +359,10 @@ namespace Bodega.Tests
             Assert.Equal("OK|41", a.guardarConfiguracionSecuencial(nuevo, Datos.Tabla("s", "sec_codigo p_cod", new object[] { 1L, 1 })));
             Assert.Equal("1|I,41|A", Lista(Datos.Bodega.Consulta("select sec_codigo || '|' || sec_estado x from PL_PAR_SecuencialEmpresaEnvio"), "x"));
             var cambio = Datos.Tabla("s", "sec_codigo p_cod sec_fecha_inicio sec_fecha_fin sec_rango_inicial sec_rango_final sec_numero_caracteres sec_minimo_disponible sec_numero_etiquetas",
-                new object[] { 41L, 1, "2025-01-01", "2025-06-30", 3000L, 3500L, 9, 50, 3 });
+                new object[] { 41L, 1, new DateTime(2025, 1, 1), new DateTime(2025, 7, 1), 3000L, 3500L, 9, 50, 3 });
             Assert.Equal("OK", a.updateConfiguracionSecuencial(cambio));
             Assert.Equal(3, a.numeroImpresionEtiquetas("1"));
+            Assert.Equal(new DateTime(2025, 7, 1), a.obtenerSecuencial("1").Rows[0]["sec_fecha_fin"]);
 
             // A sheet's printed sequences, by sequence, sheet or movement; voiding one, then the rest of the sheet.
             var t = new LN_Transporte();
