@@ -682,6 +682,17 @@ namespace Bodega.LogicaNegocios
             }
             catch (Exception e)
             {
+                string cambiarestadoyeliminarvtemp = cambiar_estadoTransferencias(dtDevolucionesCab, dtDevolucionesDet, dtParametros, dtArticulosValorPos, false);
+                try
+                {
+                    if (cambiarestadoyeliminarvtemp != "OK")
+                        cambiarestadoyeliminarvtemp = cambiar_estadoTransferencias(dtDevolucionesCab, dtDevolucionesDet, dtParametros, dtArticulosValorPos, false);
+                }
+                catch (Exception ex)
+                {
+
+                    return ex.Message;
+                }
                 return e.Message;
             }
         }
