@@ -112,6 +112,7 @@ namespace Bodega.LogicaNegocios
                 }
                 else
                 {
+                    dterror.Rows.Clear();
                     dterror.Rows.Add(new object[] { "error", "obtenerUbicacionesBap", "No se encontraron resultados de las ubicaciones." });
                     string mycontent = JsonConvert.SerializeObject(dterror);
                     return mycontent;
@@ -240,6 +241,7 @@ namespace Bodega.LogicaNegocios
             {
                 DataTable data = objGen.lecturaUbicacionUnificacionList(ubicacion);
                 ubicacion.ToUpper();
+                etl = false;
                 // Same aisle rule as in obtenerUbicacionBapCodigo: "B07" gives aisle "B", and a
                 // one-character location gives "".
                 String pasillo = ubicacion.Length > 1 ? ubicacion.Trim().Substring(0, 1) : "";
@@ -269,6 +271,7 @@ namespace Bodega.LogicaNegocios
                 }
                 else
                 {
+                    dterror.Rows.Clear();
                     dterror.Rows.Add(new object[] { "error", "lecturaUbicacionUnificacion", "No hubo resultados con la ubicación leída." });
                     string mycontent = JsonConvert.SerializeObject(dterror);
                     return mycontent;
@@ -310,6 +313,7 @@ namespace Bodega.LogicaNegocios
 
                 if (data == null)
                 {
+                    this.dterror.Rows.Clear();
                     this.dterror.Rows.Add(new object[] { "error", "lecturaArticuloUnificacion", "No se encontraron resultados del código leído." });
                     string error = JsonConvert.SerializeObject(this.dterror);
                     return error;
@@ -573,6 +577,7 @@ namespace Bodega.LogicaNegocios
                 }
                 else
                 {
+                    dterror.Rows.Clear();
                     dterror.Rows.Add(new object[] { "error", "ObtenerBodegas", "No se encontraron resultados de las bodegas." });
                     string mycontent = JsonConvert.SerializeObject(dterror);
                     return mycontent;
