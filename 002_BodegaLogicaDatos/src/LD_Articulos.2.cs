@@ -139,9 +139,8 @@ namespace Bodega.LogicaDatos
                                 // company's stock. For example, 10 + 4 = 14.
                                 decimal stock = Convert.ToDecimal(tblStockPOS.Compute("sum(existencias)", "codigo = '" + drs["codigo"].ToString() + "'"));
                                 drsp[0]["existencias"] = stock + Convert.ToDecimal(drs["existencias"]);
-                                tblStockPOS.Rows.Add(drsp[0].ItemArray);
                             }
-                            else if (drsp == null)
+                            else
                                 tblStockPOS.Rows.Add(drs.ItemArray);
                         }
                     }
@@ -328,7 +327,7 @@ namespace Bodega.LogicaDatos
                         foreach (DataRow drw in tblLotesUP.Rows)
                         {
                             DataTable tblRes2 = new DataTable("Resp");
-                            string consulta3 = "select * from PL_Lote_Ub where lu_codigo= '" + drw["lu_codigo"].ToString().Replace("'", "''") + "' and lu_ubicacion_bap= '" + drw["lu_ubicacion_bap"].ToString().Replace("'", "''") + "' and lu_lote_bap= '" + drw["lu_lote_bap"].ToString().Replace("'", "''") + "'";
+                            string consulta3 = "select * from PL_Lote_Ub where lu_codigo= '" + drw["lu_codigo"].ToString().Replace("'", "''") + "' and lu_ubicacion_bap= '" + drw["lu_ubicacion_bap"].ToString().Replace("'", "''") + "' and lu_lote_bap= '" + drw["lu_lote_bap"].ToString().Replace("'", "''") + "' and lu_fecha_cad='" + drw["lu_fecha_cad"].ToString().Replace("'", "''") + "'";
                           
                             ComandoSelect = CrearComando(consulta3, CommandType.Text);
                             Recuperar(tblRes2);
@@ -352,9 +351,9 @@ namespace Bodega.LogicaDatos
                         ComandoSelect = CrearComando(consulta1, CommandType.Text);
                         Recuperar(tblRes);
                         // Every PerchadoMovil row of this call shares one register, max + 1. For
-                        // example, max 120 gives 121. An empty table yields NULL, int.Parse fails
-                        // and the movement rolls back.
-                        int reg = 1 + int.Parse(tblRes.Rows[0]["registro"].ToString());
+                        // example, max 120 gives 121. An empty table yields NULL, so the register
+                        // starts at 1.
+                        int reg = 1 + (tblRes.Rows[0]["registro"] == DBNull.Value ? 0 : int.Parse(tblRes.Rows[0]["registro"].ToString()));
                         DataTable tblPMAct = tblPerchadoMovil.Clone();
                         foreach (DataRow drw in tblPerchadoMovil.Rows)
                         {
