@@ -125,10 +125,9 @@ namespace Bodega.LogicaDatos
                     }
                     else
                     {
-                        // The DLL under rutaPL is read as bytes and loaded with
+                        // The DLL under rutaPL is read as bytes once per process and loaded with
                         // Assembly.Load(byte[]), which does not keep the file open.
-                        byte[] buffer = File.ReadAllBytes(rutaPL + "\\Bodega.LogicaNegocios.dll");
-                        Assembly driverAssembly = Assembly.Load(buffer);
+                        Assembly driverAssembly = CargarLogicaNegocios(rutaPL);
                         Type driverType = driverAssembly.GetType("Bodega.LogicaNegocios.LN_EASY");
                         object driver = Activator.CreateInstance(driverType);
                         MethodInfo method = driverType.GetMethod("ejecutarSQLWebService");
@@ -148,8 +147,6 @@ namespace Bodega.LogicaDatos
                             {
                                 decimal exis = Convert.ToDecimal(tblArtEasy.Compute("sum(existencias)", "codigo = '" + drow["codigo"].ToString() + "'"));
                                 rows[0]["existencias"] = exis + Convert.ToDecimal(drow["existencias"]);
-
-                            tblArtEasy.Rows.Add(rows[0].ItemArray);
                             }else if(rows == null || rows.Length == 0)
                                 tblArtEasy.Rows.Add(drow.ItemArray);
                         }
@@ -205,10 +202,12 @@ namespace Bodega.LogicaDatos
                         //ACTUALIZO LA TABLA CON LOS DATOS DE KARDEX
                         kardex = tblLoteUb.Select("codigo = '" + temp["codigo"] + "' and ub_id =" + rows1[0]["ub_id"]);
                         // The balance carries on from the latest saved one for this code and
-                        // location: 40 plus an entry of 10 gives 50. With no history, the entry
-                        // itself becomes the balance.
-                        if (kardex.Length != 0) rows1[0]["abu_saldo"] = Convert.ToInt32(rows1[0]["stock"]) + Convert.ToInt32(kardex[0]["abu_saldo"]);
-                        else rows1[0]["abu_saldo"] = Convert.ToInt32(rows1[0]["stock"]);
+                        // location plus the entries so far in this call: 40 plus an entry of 10
+                        // gives 50. With no history, the entries themselves become the balance.
+                        int posicion = tblKardex_temp.Rows.IndexOf(temp);
+                        int entradas = rows1.Where(r => tblKardex.Rows.IndexOf(r) <= posicion && r["tipo"].ToString().Equals("ENTRADA")).Sum(r => Convert.ToInt32(r["stock"]));
+                        if (kardex.Length != 0) tblKardex.Rows[posicion]["abu_saldo"] = entradas + Convert.ToInt32(kardex[0]["abu_saldo"]);
+                        else tblKardex.Rows[posicion]["abu_saldo"] = entradas;
                         
                     }
                     else if (rows1[0]["tipo"].ToString().Equals("SALIDA"))
@@ -286,7 +285,7 @@ namespace Bodega.LogicaDatos
                 if (tblhistorico != null && tblhistorico.Rows.Count > 0) Grabar(tblhistorico);
 
                 #region Guardo registro de perchado Normal
-                // Lot rows that already exist for the same code, BAP location and lot are updated
+                // Lot rows that already exist for the same code, BAP location, lot and expiry are updated
                 // by SQL. Only the remaining rows stay in the table that Grabar receives.
                 if (tipo == "E")
                 {
@@ -298,7 +297,7 @@ namespace Bodega.LogicaDatos
                         foreach(DataRow dr in tblLoteUbicacion_saldos.Rows)
                         {
                             DataTable respuestaLote = new DataTable("Resp");
-                            string sqllotes = "select * from [pl].[tbl_plLoteUb_Saldos] where lu_codigo= '" + EscaparSql(dr["lu_codigo"]) + "' and lu_ubicacion_bap= '" + EscaparSql(dr["lu_ubicacion_bap"]) + "' and lu_lote_bap= '" + EscaparSql(dr["lu_lote_bap"]) + "'";
+                            string sqllotes = "select * from [pl].[tbl_plLoteUb_Saldos] where lu_codigo= '" + EscaparSql(dr["lu_codigo"]) + "' and lu_ubicacion_bap= '" + EscaparSql(dr["lu_ubicacion_bap"]) + "' and lu_lote_bap= '" + EscaparSql(dr["lu_lote_bap"]) + "' and lu_fecha_cad='" + EscaparSql(dr["lu_fecha_cad"]) + "'";
                             this.ComandoSelect = CrearComando(sqllotes, CommandType.Text);
                             Recuperar(respuestaLote);
                             if (respuestaLote != null && respuestaLote.Rows.Count > 0)
@@ -569,9 +568,10 @@ namespace Bodega.LogicaDatos
                         plbodegaSaldoskardex["bodega_org"] = "BAP";
                         plbodegaSaldoskardex["bodega_des"] = "BAP";
                         plbodegaSaldoskardex["abu_tipo_movimiento"] = "SCAMBIOUBICACION";
-                        // The origin balance is the latest saved one minus the amount moved: 50
-                        // minus 36 gives 14.
-                        plbodegaSaldoskardex["abu_saldo"] =Convert.ToInt32(foo[0]["abu_saldo"]) - resta;
+                        // The origin balance is the latest one, from this call or else saved,
+                        // minus the amount moved: 50 minus 36 gives 14.
+                        tranferencia = tblKardex.Select("codigo = '" + temp["codigo"] + "' and ub_id = " + temp["ub_id_org"]).LastOrDefault();
+                        plbodegaSaldoskardex["abu_saldo"] = Convert.ToInt32(tranferencia != null ? tranferencia["abu_saldo"] : foo[0]["abu_saldo"]) - resta;
                         plbodegaSaldoskardex["abu_numero_documento"] = numTransAbas;
                         tblKardex.Rows.Add(plbodegaSaldoskardex);
                         if (Convert.ToInt32(plbodegaSaldoskardex["abu_saldo"]) < 0)
@@ -597,12 +597,12 @@ namespace Bodega.LogicaDatos
                         plbodegaSaldoskardex["bodega_org"] = "BAP";
                         plbodegaSaldoskardex["bodega_des"] = "BAP";
                         plbodegaSaldoskardex["abu_tipo_movimiento"] = "ECAMBIOUBICACION";
-						tranferencia=tblKardex.Select("codigo = '" + temp["codigo"] + "' and abu_tipo_movimiento = 'ECAMBIOUBICACION' and ub_id = " + temp["ub_id_des"]).FirstOrDefault();
+						tranferencia=tblKardex.Select("codigo = '" + temp["codigo"] + "' and ub_id = " + temp["ub_id_des"]).LastOrDefault();
                         abu_saldo = 0;
                         if (tranferencia != null) abu_saldo = Convert.ToInt32(tranferencia["abu_saldo"]);
-                        // With no saved balance at the destination, the entry starts from the
-                        // amount moved.
-                        if (foo.Length == 0)
+                        // A balance from this call is carried on; otherwise, with no saved balance
+                        // at the destination, the entry starts from the amount moved.
+                        if (foo.Length == 0 || tranferencia != null)
                             plbodegaSaldoskardex["abu_saldo"] = resta + abu_saldo;
                         else
                             plbodegaSaldoskardex["abu_saldo"] = Convert.ToInt32(foo[0]["abu_saldo"]) + resta + abu_saldo;
@@ -651,6 +651,19 @@ namespace Bodega.LogicaDatos
         private static string EscaparSql(object valor)
         {
             return Convert.ToString(valor).Replace("'", "''");
+        }
+
+        private static Assembly ensambladoLogicaNegocios;
+        private static readonly object bloqueoEnsamblado = new object();
+
+        private static Assembly CargarLogicaNegocios(string rutaPL)
+        {
+            lock (bloqueoEnsamblado)
+            {
+                if (ensambladoLogicaNegocios == null)
+                    ensambladoLogicaNegocios = Assembly.Load(File.ReadAllBytes(rutaPL + "\\Bodega.LogicaNegocios.dll"));
+                return ensambladoLogicaNegocios;
+            }
         }
 
         /// <summary>

@@ -202,6 +202,10 @@ namespace Bodega.Tests
             productos.Rows[0]["codigo"] = "P2";
             Assert.Contains("negativo", new LN_Articulos().GuardarCambioUbicacionBAP(productos, "ana"));
             Assert.Equal("43", Fila("select Contador from CONTADORES where NombreTabla = 'ABASTESIMIENTO_UBICACION'"));
+            // Two rows of one code between the same bins: each balance goes on from the one before it in the same call.
+            var dos = Tabla("productos", "codigo cantidad ub_id_org ub_id_des ubicacionorg ubicaciondes", "P1", 1, 1, 2, "A-01", "B-07", "P1", 1, 1, 2, "A-01", "B-07");
+            Assert.Equal("OK", new LN_Articulos().GuardarCambioUbicacionBAP(dos, "ana"));
+            Assert.Equal("1:84,1:72,2:60,2:72", Fila("select group_concat(ub_id || ':' || abu_saldo) from ABASTESIMIENTO_UBICACION where id_movimiento > 43"));
         }
 
         [Fact(DisplayName = "ABA-REQUEST")]
