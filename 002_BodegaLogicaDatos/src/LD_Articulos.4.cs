@@ -18,7 +18,7 @@ namespace Bodega.LogicaDatos
 
                 DataTable tblContador = new DataTable();
 
-                Mensaje = "select * from CONTADORES where NombreTabla = 'ABASTECIMIENTO_CAB'";
+                Mensaje = "select * from CONTADORES with(updlock, holdlock) where NombreTabla = 'ABASTECIMIENTO_CAB'";
                 ComandoSelect = CrearComando(Mensaje, CommandType.Text);
                 Recuperar(tblContador);
 
@@ -110,7 +110,7 @@ namespace Bodega.LogicaDatos
         public  DataTable ObtenerVentasArticulo(string pr_cod, string fechadesde, string fechahasta)
         {
             string SQL = "SELECT ISNULL(SUM(pd.P_CANFACTUR),0) AS cantidad,art.PR_NOMBRE FROM dbo.ARTICULO art WITH(nolock)  left JOIN dbo.PEDIDO_DET pd WITH(nolock) ON pd.PR_COD = art.PR_COD LEFT JOIN  dbo.PEDIDO_CAB pc WITH(nolock)"
-            + " ON pc.PC_COD = pd.PC_COD AND PC_FECCONF between " + fechadesde + " and " + fechahasta + " WHERE art.PR_COD = '" + EscaparComilla(pr_cod) + "'"
+            + " ON pc.PC_COD = pd.PC_COD AND PC_FECCONF between '" + EscaparComilla(fechadesde.Trim('\'')) + "' and '" + EscaparComilla(fechahasta.Trim('\'')) + "' WHERE art.PR_COD = '" + EscaparComilla(pr_cod) + "'"
             + " GROUP BY art.PR_NOMBRE";
             DataTable VentasArticulo = new DataTable("VentasArticulo");
             ComandoSelect = CrearComando(SQL, CommandType.Text);
@@ -176,7 +176,7 @@ namespace Bodega.LogicaDatos
 
         public  int NoArticulosDevolucion(string Movimiento)
         {
-            string SQL = "SELECT SUM(CANTIDAD) AS totalarticulos FROM dbo.DEVOLUCION_DET WITH(NOLOCK) WHERE DVC_COD = '" + EscaparComilla(Movimiento) + "' ";
+            string SQL = "SELECT ISNULL(SUM(CANTIDAD),0) AS totalarticulos FROM dbo.DEVOLUCION_DET WITH(NOLOCK) WHERE DVC_COD = '" + EscaparComilla(Movimiento) + "' ";
             ComandoSelect = CrearComando(SQL, CommandType.Text);
             var devolucion = new DataTable("DEVOLUCION");
             Recuperar(devolucion);
@@ -357,10 +357,12 @@ namespace Bodega.LogicaDatos
                 {
                     if (DevCodigos == "")
                         DevCodigos = dtDevolucionesCab.Rows[a]["DVC_COD"].ToString();
+                    else
+                        DevCodigos = DevCodigos + "," + dtDevolucionesCab.Rows[a]["DVC_COD"].ToString();
                 }
                 transaccion = _ldEasy.quitarReservadosArticulos(dtDevolucionesDet, ArrayCodigo);
                 _Mensaje = "UPDATE  dbo.DEVOLUCION_CAB SET DVC_ESTADO='R'"
-           + " WHERE DVC_COD=" + DevCodigos;
+           + " WHERE DVC_COD IN (" + DevCodigos + ")";
 
                 ComandoUpdate = CrearComando(_Mensaje, CommandType.Text);
                 EjecutarNoQuery(ComandoUpdate);
@@ -381,6 +383,7 @@ namespace Bodega.LogicaDatos
         public string guardarBodegasCorreo(DataTable dtBodegaCorreo)
         {
             string _Mensaje = "";
+            Transaccion = CrearTransaccion();
             try
             {
                 if (dtBodegaCorreo.Rows.Count > 0)
@@ -393,12 +396,14 @@ namespace Bodega.LogicaDatos
                 dtBodegaCorreo.TableName = "PL_PAR_BodegasCorreo";
                 dtBodegaCorreo.PrimaryKey = new DataColumn[] { dtBodegaCorreo.Columns["pbc_id_bodega"], dtBodegaCorreo.Columns["pbc_codigo_oficina"], dtBodegaCorreo.Columns["pbc_codigo_sucursal"], dtBodegaCorreo.Columns["pbc_nombre_corto"] };
                 Grabar(dtBodegaCorreo);
+                Transaccion.Commit();
 
                 return "OK";
             }
 
             catch (Exception ex)
             {
+                if (Transaccion != null) Transaccion.Rollback();
                 return ex.Message;
             }
         }
@@ -461,9 +466,7 @@ namespace Bodega.LogicaDatos
             try
             {
                 dtBodegaPasillo.TableName = "[pl].[tbl_BodegaPasillo_Det]";
-                dtBodegaPasillo.PrimaryKey = new DataColumn[] { dtBodegaPasillo.Columns["bp_id_bodega_principal"] };
-                dtBodegaPasillo.PrimaryKey = new DataColumn[] { dtBodegaPasillo.Columns["bp_id_bodega_alterna"] };
-                dtBodegaPasillo.PrimaryKey = new DataColumn[] { dtBodegaPasillo.Columns["bp_pasillos"] };
+                dtBodegaPasillo.PrimaryKey = new DataColumn[] { dtBodegaPasillo.Columns["bp_id_bodega_principal"], dtBodegaPasillo.Columns["bp_id_bodega_alterna"], dtBodegaPasillo.Columns["bp_pasillos"] };
                 Grabar(dtBodegaPasillo);
                 Transaccion.Commit();
                 return "OK";
