@@ -469,6 +469,7 @@ namespace Bodega.LogicaDatos
                                 // The counter row already holds the final folio at this point, so
                                 // the subject shows the last number of the whole batch.
                                 enviarCorreo.EnviarCorreo("abastecimiento@distribuidora.example", "supervision@distribuidora.example", "", "Transferencia [" + dtContadores.Rows[0]["Contador"]?.ToString() + "]", "Transferencias entre bodegas, error al generar KARDEX, tablas de Bodega Orígen." + dtDevolucionesCab.Rows[0]["DVC_bodega_origen"]?.ToString() + "tabla orígen" + dtTablas.TableName.ToString() + ".", "");
+                                Transaccion.Rollback();
                                 return "No existen registros en tablas Orígen."+ dtTablas.TableName.ToString();
                             }
                         }
@@ -476,6 +477,7 @@ namespace Bodega.LogicaDatos
                     else
                     {
                         enviarCorreo.EnviarCorreo("abastecimiento@distribuidora.example", "supervision@distribuidora.example", "", "Transferencia [" + dtContadores.Rows[0]["Contador"]?.ToString() + "]", "Transferencias entre bodegas, error al generar KARDEX, no existen registros en tablas de Bodega Orígen." + dtDevolucionesCab.Rows[0]["DVC_bodega_origen"]?.ToString() + "tabla orígen", "");
+                        Transaccion.Rollback();
                         return "Error, no existen registros en tablas, Bodega Orígen.";
                     }
 
@@ -486,6 +488,7 @@ namespace Bodega.LogicaDatos
                             if (dtTablas.Rows.Count <= 0)
                             {
                                 enviarCorreo.EnviarCorreo("abastecimiento@distribuidora.example", "supervision@distribuidora.example", "", "Transferencia [" + dtContadores.Rows[0]["Contador"]?.ToString() + "]", "Transferencias entre bodegas, error al generar KARDEX, tablas de Bodega Destino." + dtDevolucionesCab.Rows[0]["DVC_bodega_destino"]?.ToString()+ "tabla destino"+ dtTablas.TableName.ToString() + ".", "");
+                                Transaccion.Rollback();
                                 return "No existen registros en tablas Destino. "+ dtTablas.TableName.ToString();
                             }
                         }
@@ -493,6 +496,7 @@ namespace Bodega.LogicaDatos
                     else
                     {
                         enviarCorreo.EnviarCorreo("abastecimiento@distribuidora.example", "supervision@distribuidora.example", "", "Transferencia [" + dtContadores.Rows[0]["Contador"]?.ToString() + "]", "Transferencias entre bodegas, error al generar KARDEX, no existen registros en tablas de Bodega Destino." + dtDevolucionesCab.Rows[0]["DVC_bodega_destino"]?.ToString() + "tabla destino", "");
+                        Transaccion.Rollback();
                         return "Error, no existen registros en tablas, Bodega Destino.";
                     }
 
@@ -521,6 +525,7 @@ namespace Bodega.LogicaDatos
 
                     Transaccion3 = ld_easy.GrabarTablas(dsGrabar);
                     Transaccion3.Commit();
+                    Transaccion3 = null;
                 }
 
                 
