@@ -464,9 +464,9 @@ namespace Bodega.LogicaDatos
                     //####Guardando y Validando Guias
                     for (int i = 0; i < dtPL_GuiasEtiquetasImpresas.Rows.Count; i++)
                     {
-                        // On the first pass this checks the counter as read. On later passes it
-                        // checks the number just given to the previous row. Any match returns
+                        // This checks the number this row is about to receive. Any match returns
                         // before the transaction, so no label row of this batch is saved.
+                        secuencialEntrante = nuevoSecuencial + Convert.ToInt64(dtPL_GuiasEtiquetasImpresas.Rows[i]["gim_secuencial"]);
                         DataTable dtSecuencial_repetido = obtenerSecuencialRepetido(secuencialEntrante); //Valida que el secuencial de guia sean unicos antes de hacer cualquier modificacion
 
                         // Example: with cont 500, sec_contador 1200 and a row whose gim_secuencial
@@ -483,7 +483,7 @@ namespace Bodega.LogicaDatos
                             // row.
                             dtPL_GuiasEtiquetasImpresas.Rows[i]["gim_codigo_remitente"] = dtSecuencial.Rows[0]["sec_centro_costo_externo"].ToString();
                             // cont and secuencialEntrante carry the values of the row just
-                            // numbered, so the next duplicate check looks at that number.
+                            // numbered.
                             cont = Convert.ToInt64(dtPL_GuiasEtiquetasImpresas.Rows[i]["gim_Codigo"]); //Se guarda el contador de guías para la siguiente iteración
                             secuencialEntrante = Convert.ToInt64(dtPL_GuiasEtiquetasImpresas.Rows[i]["gim_secuencial"]);//Se guarda el secuencial de guías para la siguiente iteración
                         }

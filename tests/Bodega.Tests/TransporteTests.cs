@@ -334,10 +334,12 @@ namespace Bodega.Tests
             Assert.Equal("502|1202", Valor("select (select Contador from CONTADORES where NombreTabla = 'PL_GuiasEtiquetasImpresas') || '|' || (select sec_contador from PL_PAR_SecuencialEmpresaEnvio)"));
             Assert.Equal("501|1201|CC-EXT", Valor("select gim_codigo || '|' || gim_secuencial || '|' || gim_codigo_remitente from PL_GuiasEtiquetasImpresas where gim_numero_movimiento = 'TF1'"));
             Assert.Equal("EM1,OC1", Lista(a.obtenerDatosAEnviar("", "TA"), "NumMov"));
-            // A range counter on a number a label already carries saves nothing.
+            // The next print goes on from the counter; a number that a label already carries saves nothing.
+            Assert.Equal("OK|1204", a.guardarEtiquetasImpresar(Datos.Tabla("e", "gim_Codigo gim_secuencial p_cod G_COD gim_numero_movimiento gim_tipo_movimiento gim_codigo_remitente gim_id_localidad",
+                new object[] { 0L, 1L, 1, 101, "TF2", "TA", "", 10 }, new object[] { 0L, 2L, 1, 101, "P2", "P", "", 10 }), "1", "03/10/2024", movimientos));
             Datos.Bodega.Ejecutar("UPDATE PL_PAR_SecuencialEmpresaEnvio SET sec_contador = 1201");
-            Assert.StartsWith("El secuencial 1201 ya existe en la Hoja de Ruta 100", a.guardarEtiquetasImpresar(etiquetas(), "1", "03/10/2024", movimientos));
-            Assert.Equal("3", Valor("select count(*) from PL_GuiasEtiquetasImpresas"));
+            Assert.StartsWith("El secuencial 1202 ya existe en la Hoja de Ruta 100", a.guardarEtiquetasImpresar(etiquetas(), "1", "03/10/2024", movimientos));
+            Assert.Equal("5", Valor("select count(*) from PL_GuiasEtiquetasImpresas"));
 
             Assert.Equal("TF1|F01|FARMACIA CENTRO|QUITO|099", Lista(a.obtenerDatosReImprimir("501"), "NumMov id_cliente nombre Ciudad Telefono1"));
             // A sheet's labels for a carrier; a pouch shows its number, read from its code (VF + pouch + year).
