@@ -23,7 +23,7 @@ namespace Bodega.LogicaDatos
                 string sql = "SELECT 'True'AS sel,pg.G_COD AS NumGuia,pg.gim_numero_movimiento AS NumMov,gim_fecha_creacion AS fecha,pg.gim_tipo_movimiento AS tipoMov," +
                                     " CASE" +
                                     "	   WHEN pg.gim_tipo_movimiento in(select parm_tipo_movimiento from [dbo].[PL_PAR_AmbienteEmpresa] as p with(nolock) where p.parm_movimiento='TRASPASOS' and parm_estado='A') THEN" +
-                                    "        (SELECT ID_BODEGA FROM dbo.TRASPASOCAB AS tc WITH(NOLOCK) WHERE tc.TR_FOL=pg.gim_numero_movimiento AND tc.tr_tipomov in(select parm_tipo_movimiento from [dbo].[PL_PAR_AmbienteEmpresa] as p with(nolock) where p.parm_movimiento='TRASPASOS' and parm_estado='A'))" +
+                                    "        (SELECT ID_BODEGA FROM dbo.TRASPASOCAB AS tc WITH(NOLOCK) WHERE tc.TR_FOL=pg.gim_numero_movimiento AND tc.tr_tipomov=pg.gim_tipo_movimiento)" +
                                     "    WHEN pg.gim_tipo_movimiento='P'" +
                                     "THEN" +
                                     "        (SELECT  COD_CLI FROM  dbo.PEDIDO_CAB AS p WITH(NOLOCK) WHERE p.PC_COD=pg.gim_numero_movimiento)" +
@@ -38,7 +38,7 @@ namespace Bodega.LogicaDatos
 
                                     "  CASE" +
                                     "	   WHEN pg.gim_tipo_movimiento in(select parm_tipo_movimiento from [dbo].[PL_PAR_AmbienteEmpresa] as p with(nolock) where p.parm_movimiento='TRASPASOS' and parm_estado='A') THEN" +
-                                    "        (SELECT TR_NOMBODH FROM dbo.TRASPASOCAB AS tc WITH(NOLOCK) WHERE tc.TR_FOL=pg.gim_numero_movimiento AND tc.tr_tipomov in(select parm_tipo_movimiento from [dbo].[PL_PAR_AmbienteEmpresa] as p with(nolock) where p.parm_movimiento='TRASPASOS' and parm_estado='A'))" +
+                                    "        (SELECT TR_NOMBODH FROM dbo.TRASPASOCAB AS tc WITH(NOLOCK) WHERE tc.TR_FOL=pg.gim_numero_movimiento AND tc.tr_tipomov=pg.gim_tipo_movimiento)" +
                                     "    WHEN pg.gim_tipo_movimiento='P'" +
                                     "THEN" +
                                     "        (SELECT c.CLI_RAZON FROM  dbo.PEDIDO_CAB AS p WITH(NOLOCK)" +
@@ -52,7 +52,7 @@ namespace Bodega.LogicaDatos
 
                                     "  CASE" +
                                     "	   WHEN pg.gim_tipo_movimiento in(select parm_tipo_movimiento from [dbo].[PL_PAR_AmbienteEmpresa] as p with(nolock) where p.parm_movimiento='TRASPASOS' and parm_estado='A') THEN" +
-                                    "        (SELECT tc.TR_DIRBODH FROM dbo.TRASPASOCAB AS tc WITH(NOLOCK) WHERE tc.TR_FOL=pg.gim_numero_movimiento AND tc.tr_tipomov in(select parm_tipo_movimiento from [dbo].[PL_PAR_AmbienteEmpresa] as p with(nolock) where p.parm_movimiento='TRASPASOS' and parm_estado='A'))" +
+                                    "        (SELECT tc.TR_DIRBODH FROM dbo.TRASPASOCAB AS tc WITH(NOLOCK) WHERE tc.TR_FOL=pg.gim_numero_movimiento AND tc.tr_tipomov=pg.gim_tipo_movimiento)" +
                                     "    WHEN pg.gim_tipo_movimiento='P'" +
                                     "THEN" +
                                     "        (SELECT dr.DIR_DETALL  FROM  dbo.PEDIDO_CAB AS p WITH(NOLOCK)" +
@@ -68,7 +68,7 @@ namespace Bodega.LogicaDatos
 
                                     "  CASE" +
                                     "	   WHEN pg.gim_tipo_movimiento in(select parm_tipo_movimiento from [dbo].[PL_PAR_AmbienteEmpresa] as p with(nolock) where p.parm_movimiento='TRASPASOS' and parm_estado='A') THEN" +
-                                    "        (SELECT tc.tr_ciudad FROM dbo.TRASPASOCAB AS tc WITH(NOLOCK) WHERE tc.TR_FOL=pg.gim_numero_movimiento AND tc.tr_tipomov in(select parm_tipo_movimiento from [dbo].[PL_PAR_AmbienteEmpresa] as p with(nolock) where p.parm_movimiento='TRASPASOS' and parm_estado='A'))" +
+                                    "        (SELECT tc.tr_ciudad FROM dbo.TRASPASOCAB AS tc WITH(NOLOCK) WHERE tc.TR_FOL=pg.gim_numero_movimiento AND tc.tr_tipomov=pg.gim_tipo_movimiento)" +
                                     "    WHEN pg.gim_tipo_movimiento='P'" +
                                     "THEN" +
                                     "        (SELECT dr.DIR_CIUDAD  FROM  dbo.PEDIDO_CAB AS p WITH(NOLOCK)" +
@@ -83,7 +83,7 @@ namespace Bodega.LogicaDatos
                                     "  CASE" +
                                     "	   WHEN pg.gim_tipo_movimiento in(select parm_tipo_movimiento from [dbo].[PL_PAR_AmbienteEmpresa] as p with(nolock) where p.parm_movimiento='TRASPASOS' and parm_estado='A') THEN" +
                                     "        (SELECT o.telefono1 FROM dbo.TRASPASOCAB AS tc WITH(NOLOCK) INNER JOIN EASY.EasyGestionEmpresarial.dbo.Oficina AS o WITH(NOLOCK)" +
-                                    "        ON tc.id_bodega=o.Oficina COLLATE Modern_Spanish_CI_AS  WHERE tc.TR_FOL=pg.gim_numero_movimiento AND tc.tr_tipomov in(select parm_tipo_movimiento from [dbo].[PL_PAR_AmbienteEmpresa] as p with(nolock) where p.parm_movimiento='TRASPASOS' and parm_estado='A'))" +
+                                    "        ON tc.id_bodega=o.Oficina COLLATE Modern_Spanish_CI_AS  WHERE tc.TR_FOL=pg.gim_numero_movimiento AND tc.tr_tipomov=pg.gim_tipo_movimiento)" +
                                     "    WHEN pg.gim_tipo_movimiento='P'" +
                                     "THEN" +
                                     "        (SELECT dr.DIR_TELFCTO FROM  dbo.PEDIDO_CAB AS p WITH(NOLOCK) INNER JOIN dbo.DIR_CLI AS dr WITH(NOLOCK)	ON p.COD_CLI = dr.COD_CLI and p.PC_DIRCOD=dr.ID_DIR WHERE p.PC_COD=pg.gim_numero_movimiento)" +
@@ -353,14 +353,14 @@ namespace Bodega.LogicaDatos
                 for (int i = 0; i < dtSecuencial.Rows.Count; i++)
                 {
                     // SET LANGUAGE us_english fixes the date order to month-day-year for the
-                    // string dates below. DateTime.ToString() uses the client culture, so a
-                    // day-first culture would have day and month swapped or rejected.
+                    // string dates below. DateTime cells are sent as typed values, so the
+                    // client culture does not change their day and month.
                     sql = " set language 'us_english' UPDATE PL_PAR_SecuencialEmpresaEnvio SET  sec_fecha_inicio=@sec_fecha_inicio , sec_fecha_fin=@sec_fecha_fin, sec_rango_inicial=@sec_rango_inicial , sec_rango_final=@sec_rango_final, sec_numero_caracteres=@sec_numero_caracteres , sec_minimo_disponible=@sec_minimo_disponible, sec_numero_etiquetas=@sec_numero_etiquetas WHERE sec_codigo=@sec_codigo and p_cod=@p_cod";
                     ComandoUpdate = CrearComando(sql, CommandType.Text);
                     // ToString() turns a DBNull cell into an empty string, not NULL. SQL Server
                     // converts '' to 0 for numeric columns and to 1900-01-01 for datetime columns.
-                    AgregarParametro(ComandoUpdate, "@sec_fecha_inicio", dtSecuencial.Rows[i]["sec_fecha_inicio"].ToString());
-                    AgregarParametro(ComandoUpdate, "@sec_fecha_fin", dtSecuencial.Rows[i]["sec_fecha_fin"].ToString());
+                    AgregarParametro(ComandoUpdate, "@sec_fecha_inicio", dtSecuencial.Rows[i]["sec_fecha_inicio"] is DateTime ? dtSecuencial.Rows[i]["sec_fecha_inicio"] : dtSecuencial.Rows[i]["sec_fecha_inicio"].ToString());
+                    AgregarParametro(ComandoUpdate, "@sec_fecha_fin", dtSecuencial.Rows[i]["sec_fecha_fin"] is DateTime ? dtSecuencial.Rows[i]["sec_fecha_fin"] : dtSecuencial.Rows[i]["sec_fecha_fin"].ToString());
                     AgregarParametro(ComandoUpdate, "@sec_rango_inicial", dtSecuencial.Rows[i]["sec_rango_inicial"].ToString());
                     AgregarParametro(ComandoUpdate, "@sec_rango_final", dtSecuencial.Rows[i]["sec_rango_final"].ToString());
                     AgregarParametro(ComandoUpdate, "@sec_numero_caracteres", dtSecuencial.Rows[i]["sec_numero_caracteres"].ToString());
