@@ -768,9 +768,12 @@ namespace Bodega.LogicaDatos
             }
             catch (Exception ex)
             {
-                Registro_EventLog.MensajeLog.Mensaje("BODEGA", "Entro a realizar ROLLBACK por excepcion... " + Transaccion.ToString() + " | " + ex.Message, Registro_EventLog.MensajeLog.EventLogEntryType.Information);
+                Registro_EventLog.MensajeLog.Mensaje("BODEGA", "Entro a realizar ROLLBACK por excepcion... " + Convert.ToString(Transaccion) + " | " + ex.Message, Registro_EventLog.MensajeLog.EventLogEntryType.Information);
                 if (Transaccion != null)
-                    Transaccion.Rollback();
+                {
+                    try { Transaccion.Rollback(); }
+                    catch { }
+                }
                 return ex.Message;
             }
         }
@@ -1388,7 +1391,7 @@ namespace Bodega.LogicaDatos
             try
             {
                 Object objRetCode = "INICIALIZADO";
-                strSQL = "EXECUTE LG_modificarTabla '@xml1','@tabla1'";
+                strSQL = "EXECUTE LG_modificarTabla @xml1,@tabla1";
                 string sqlModXML = "";
                 string sqlModTablas = "";
                 string strSQLTemporal = strSQL;
@@ -1401,9 +1404,9 @@ namespace Bodega.LogicaDatos
                     {
                         sqlModTablas = listatablas[i];
                         strSQL2 = sqlModTablas;
-                        strSQL = strSQL.Replace("@xml1", sqlModXML);
-                        strSQL = strSQL.Replace("@tabla1", sqlModTablas);
                         IDbCommand comando = CrearComando(strSQL, CommandType.Text);
+                        comando.Parameters.Add(ParametroTexto("@xml1", sqlModXML));
+                        comando.Parameters.Add(ParametroTexto("@tabla1", sqlModTablas));
                         objRetCode = EjecutarEscalar(comando);
                         if (!objRetCode.ToString().Equals("OK"))
                         {
@@ -1730,8 +1733,10 @@ namespace Bodega.LogicaDatos
                 }
                 return transaccionLocal;
             }
-            catch
+            catch (Exception ex)
             {
+                Registro_EventLog.MensajeLog.Mensaje("BODEGA", ex.Message, Registro_EventLog.MensajeLog.EventLogEntryType.Information);
+                transaccionLocal.Rollback();
                 return null;
             }
         }
@@ -1772,8 +1777,10 @@ namespace Bodega.LogicaDatos
                 }
                 return transaccionLocal;
             }
-            catch
+            catch (Exception ex)
             {
+                Registro_EventLog.MensajeLog.Mensaje("BODEGA", ex.Message, Registro_EventLog.MensajeLog.EventLogEntryType.Information);
+                transaccionLocal.Rollback();
                 return null;
             }
         }
@@ -1816,8 +1823,10 @@ namespace Bodega.LogicaDatos
                 }
                 return transaccionLocal;
             }
-            catch
+            catch (Exception ex)
             {
+                Registro_EventLog.MensajeLog.Mensaje("BODEGA", ex.Message, Registro_EventLog.MensajeLog.EventLogEntryType.Information);
+                transaccionLocal.Rollback();
                 return null;
             }
         }
@@ -3242,6 +3251,7 @@ namespace Bodega.LogicaDatos
 			catch (Exception ex)
 			{
 				resultadoAnulacion= ex.Message;
+				transaccionLocal.Rollback();
 				return null;
 			}
 		}
