@@ -89,6 +89,19 @@ namespace Bodega.LogicaDatos
             comando.Parameters.Add(parametro);
         }
 
+        private static String AgregarParametrosLista(IDbCommand comando, String lista)
+        {
+            String[] valores = lista.Split(',');
+            String nombres = "";
+            for (int i = 0; i < valores.Length; i++)
+            {
+                String nombre = "@pasillo" + i;
+                AgregarParametro(comando, nombre, valores[i].Trim().Trim('\''));
+                nombres += (i == 0 ? "" : ",") + nombre;
+            }
+            return nombres;
+        }
+
         private DataTable dtEmpresas { set; get; }
 
         public DataTable EjecutarConsulta(String sql)
@@ -969,7 +982,7 @@ namespace Bodega.LogicaDatos
                                     insertvalores += ",CONVERT(DATETIME, getdate(), 120)";
                                 }
                                 else
-                                    insertvalores += "'" + fila[cabecera.ColumnName].ToString() + "'";
+                                    insertvalores += "'" + fila[cabecera.ColumnName].ToString().Replace("'", "''") + "'";
                             }
                             else
                             {
@@ -981,7 +994,7 @@ namespace Bodega.LogicaDatos
                                     }
                                 }
                                 else
-                                    insertvalores += ",'" + fila[cabecera.ColumnName].ToString() + "'";
+                                    insertvalores += ",'" + fila[cabecera.ColumnName].ToString().Replace("'", "''") + "'";
                             }
                         }
                         else
@@ -1014,7 +1027,7 @@ namespace Bodega.LogicaDatos
                                 valor = "CONVERT(DATETIME, '" + fila[cabecera.ColumnName].ToString() + "', 120) ";
                             }
                             else
-                                valor = "'" + fila[cabecera.ColumnName].ToString() + "'";
+                                valor = "'" + fila[cabecera.ColumnName].ToString().Replace("'", "''") + "'";
                         }
                         else
                         {
@@ -1103,6 +1116,8 @@ namespace Bodega.LogicaDatos
                     sql = sql + sb + ")";
                     if (drIpsrvceasy["tipoEmpresa"].ToString().Equals("PRINCIPAL"))
                         ComandoSelect = CrearComando(sql, CommandType.Text);
+                    else
+                        continue;
                     dt2s = new DataTable("tbl_bodegaproducto");
                     Recuperar(dt2s);
                     if (dtArtEasy == null)
@@ -1116,10 +1131,9 @@ namespace Bodega.LogicaDatos
                             {
                                 decimal sumExis = Convert.ToDecimal(dtArtEasy.Compute("sum(existencias)", "codigo = '" + drArt["codigo"].ToString() + "'"));
                                 drExis[0]["existencias"] = (sumExis + Convert.ToDecimal(drArt["existencias"]));
-                                dtArtEasy.Rows.Add(drExis[0].ItemArray);
                             }
                             else
-                                if (drExis == null)
+                                if (drExis.Length == 0)
                                 dtArtEasy.Rows.Add(drArt.ItemArray);
                         }
                     }
@@ -1357,6 +1371,8 @@ namespace Bodega.LogicaDatos
                     sql = sql + sb + ")";
                     if (drIpsrvceasy["tipoEmpresa"].ToString().Equals("PRINCIPAL"))
                         ComandoSelect = CrearComando(sql, CommandType.Text);
+                    else
+                        continue;
                     dt2s = new DataTable("tbl_bodegaproducto");
                     Recuperar(dt2s);
                     if (dtArtEasy == null)
@@ -1370,10 +1386,9 @@ namespace Bodega.LogicaDatos
                             {
                                 decimal sumExis = Convert.ToDecimal(dtArtEasy.Compute("sum(existencias)", "codigo = '" + drArt["codigo"].ToString() + "'"));
                                 drExis[0]["existencias"] = (sumExis + Convert.ToDecimal(drArt["existencias"]));
-                                dtArtEasy.Rows.Add(drExis[0].ItemArray);
                             }
                             else
-                                if (drExis == null)
+                                if (drExis.Length == 0)
                                 dtArtEasy.Rows.Add(drArt.ItemArray);
                         }
                     }
@@ -2129,10 +2144,13 @@ namespace Bodega.LogicaDatos
                 {
                     foreach (DataRow dr in dt8.Rows)
                     {
-                        sqlu = "update RM_lotesAsignadosProducto set lap_cantidad=" + dr["lap_cantidad"].ToString() + " where lap_codigo='" + dr["lap_codigo"].ToString() + "' and lap_lote='" + dr["lap_lote"].ToString() + "'";
+                        sqlu = "update RM_lotesAsignadosProducto set lap_cantidad=@cantidad where lap_codigo=@codigo and lap_lote=@lote";
                         if (dr["lap_asignacion"].Equals("L0"))
-                            sqlu = "update RM_lotesAsignadosProducto set lap_cantidad=" + dr["lap_cantidad"].ToString() + " where lap_codigo='" + dr["lap_codigo"].ToString() + "' and lap_lote='0'";
+                            sqlu = "update RM_lotesAsignadosProducto set lap_cantidad=@cantidad where lap_codigo=@codigo and lap_lote='0'";
                         objED_EASY.ComandoUpdate = CrearComando(sqlu, CommandType.Text);
+                        AgregarParametro(objED_EASY.ComandoUpdate, "@cantidad", dr["lap_cantidad"]);
+                        AgregarParametro(objED_EASY.ComandoUpdate, "@codigo", dr["lap_codigo"].ToString());
+                        AgregarParametro(objED_EASY.ComandoUpdate, "@lote", dr["lap_lote"].ToString());
                         objED_EASY.EjecutarNoQuery(objED_EASY.ComandoUpdate);
                     }
 
@@ -2221,7 +2239,7 @@ namespace Bodega.LogicaDatos
                         {
                             int falta = 0;
                             if (!(int.Parse(dr["cant"].ToString()) < int.Parse(dr["falta"].ToString())))
-                                falta = (int.Parse(dr["cant"].ToString()) - int.Parse(dr["falta"].ToString()));
+                                falta = 0;
                             else
                                 falta = int.Parse(dr["falta"].ToString()) - int.Parse(dr["cant"].ToString());
 
@@ -2290,6 +2308,8 @@ namespace Bodega.LogicaDatos
                     sql = sql + sb + ")";
                     if (drIpsrvceasy["tipoEmpresa"].ToString().Equals("PRINCIPAL"))
                         ComandoSelect = CrearComando(sql, CommandType.Text);
+                    else
+                        continue;
                     dt2s = new DataTable("tbl_bodegaproducto");
                     Recuperar(dt2s);
                     if (dtArtEasy == null)
@@ -2303,10 +2323,9 @@ namespace Bodega.LogicaDatos
                             {
                                 decimal sumExis = Convert.ToDecimal(dtArtEasy.Compute("sum(existencias)", "codigo = '" + drArt["codigo"].ToString() + "'"));
                                 drExis[0]["existencias"] = (sumExis + Convert.ToDecimal(drArt["existencias"]));
-                                dtArtEasy.Rows.Add(drExis[0].ItemArray);
                             }
                             else
-                                if (drExis == null)
+                                if (drExis.Length == 0)
                                 dtArtEasy.Rows.Add(drArt.ItemArray);
                         }
                     }
@@ -2617,7 +2636,7 @@ namespace Bodega.LogicaDatos
             try
             {
                 object registroAfectados = "INICIALIZADO";
-                sql = "EXECUTE LG_modificarTabla '@xml1','@tabla1'";
+                sql = "EXECUTE LG_modificarTabla @xml1,@tabla1";
                 string xml = "", tabla = "";
 
                 System.String sqlpro = sql;
@@ -2628,14 +2647,15 @@ namespace Bodega.LogicaDatos
                     tabla = listatablas[i];
                     xmlparaerror = tabla;
                     tablaparaerror = tabla.Split(new[] { "-[TABLA]-" }, StringSplitOptions.None)[0];
-                    sql = sql.Replace("@xml1", xml);
-                    sql = sql.Replace("@tabla1", tabla);
+
 
 
                     IDbCommand ComandoUpass = null;
 
                     ComandoUpass = CrearComando(sql, CommandType.Text);
                     ComandoUpass.CommandTimeout = 15000;
+                    AgregarParametro(ComandoUpass, "@xml1", xml);
+                    AgregarParametro(ComandoUpass, "@tabla1", tabla);
 
                     registroAfectados = EjecutarEscalar(ComandoUpass);
                     if (!registroAfectados.ToString().Equals("OK"))
@@ -2960,9 +2980,10 @@ namespace Bodega.LogicaDatos
         {
             var sql = @"select TR_FOL AS MOV, TR_TIPOMOV AS TIPO_MOV, TR_FECDES as FECHA, case when TR_ESTADO='C' then 'IMPRESO' when TR_ESTADO='A' then 'ESPERA' END ESTADO, ID_BODEGA AS REFERENCIA, TR_REGIONUBICACION AS PASILLO, 
                         dbo.NoItemsTotal_TRA(TR_FOL,TR_TIPOMOV) AS ITEMS, dbo.FN_PL_NoArticulosTotalTraspaso(TR_FOL,TR_TIPOMOV) AS ARTICULOS, 
-                        @usuario as USUARIO_MOD, getdate() as FECHA_MOD  from  TRASPASOCAB (nolock) where convert(nvarchar,TR_FECDES,111)>= @fechaDesde and convert(nvarchar,TR_FECDES,111)<= @fechaHasta and TR_ESTCONF='N' and TR_REGIONUBICACION in (" + pasillos + @") and tr_fol not in (select TRST_MOV from control_trst where trst_transaccion = 'TA')order by TR_FOL asc";
+                        @usuario as USUARIO_MOD, getdate() as FECHA_MOD  from  TRASPASOCAB (nolock) where convert(nvarchar,TR_FECDES,111)>= @fechaDesde and convert(nvarchar,TR_FECDES,111)<= @fechaHasta and TR_ESTCONF='N' and TR_REGIONUBICACION in ({0}) and tr_fol not in (select TRST_MOV from control_trst where trst_transaccion = 'TA')order by TR_FOL asc";
             DataTable dtt = new DataTable("TRASPASOCAB");
             ComandoSelect = CrearComando(sql, CommandType.Text);
+            ComandoSelect.CommandText = String.Format(sql, AgregarParametrosLista(ComandoSelect, pasillos));
             AgregarParametro(ComandoSelect, "@usuario", usuario);
             AgregarParametro(ComandoSelect, "@fechaDesde", fechaDesde);
             AgregarParametro(ComandoSelect, "@fechaHasta", fechaHasta);
@@ -2973,10 +2994,11 @@ namespace Bodega.LogicaDatos
         {
             var sql = @"select PC_COD AS MOV, 'P' AS TIPO_MOV, PC_FECELAB AS FECHA, case when ESTADO='C' then 'IMPRESO' when ESTADO='A' then 'ESPERA' END ESTADO, COD_CLI AS REFERENCIA,P_REGIONUBICACION AS PASILLO,  
                          dbo.NoItemsTotal_PED(pc_cod) AS ITEMS, dbo.FN_PL_NoArticulosTotalPedidos(PC_COD) AS ARTICULOS,       
-                    @usuario as USUARIO_MOD, getdate() as FECHA_MOD from  PEDIDO_CAB (nolock) where convert(nvarchar,PC_FECELAB,111)>= @fechaDesde and convert(nvarchar,PC_FECELAB,111)<= @fechaHasta and ESTADOCONF='N' and P_REGIONUBICACION in ("+ pasillos + @") and PC_COD not in (select TRST_MOV from control_trst where trst_transaccion = 'P') order by PC_COD asc";
+                    @usuario as USUARIO_MOD, getdate() as FECHA_MOD from  PEDIDO_CAB (nolock) where convert(nvarchar,PC_FECELAB,111)>= @fechaDesde and convert(nvarchar,PC_FECELAB,111)<= @fechaHasta and ESTADOCONF='N' and P_REGIONUBICACION in ({0}) and PC_COD not in (select TRST_MOV from control_trst where trst_transaccion = 'P') order by PC_COD asc";
 
             DataTable dtt = new DataTable("PEDIDO_CAB");
             ComandoSelect = CrearComando(sql, CommandType.Text);
+            ComandoSelect.CommandText = String.Format(sql, AgregarParametrosLista(ComandoSelect, pasillos));
             AgregarParametro(ComandoSelect, "@usuario", usuario);
             AgregarParametro(ComandoSelect, "@fechaDesde", fechaDesde);
             AgregarParametro(ComandoSelect, "@fechaHasta", fechaHasta);
@@ -3052,7 +3074,13 @@ namespace Bodega.LogicaDatos
             }
             catch (Exception ex)
             {
-                Transaccion.Rollback();
+                try
+                {
+                    Transaccion.Rollback();
+                }
+                catch (Exception)
+                {
+                }
                 return ex.Message;
             }
         }
