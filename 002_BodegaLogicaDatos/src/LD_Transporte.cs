@@ -13,6 +13,11 @@ namespace Bodega.LogicaDatos
 
         }
         #endregion
+
+        private static string EscaparTexto(string valor)
+        {
+            return valor == null ? null : valor.Replace("'", "''");
+        }
        
 
 
@@ -31,17 +36,17 @@ namespace Bodega.LogicaDatos
             {
                 case "S":
                     {
-                        strSQLTipoQuery = @"where gim_secuencial = '" + numeroMovimiento + @"'";
+                        strSQLTipoQuery = @"where gim_secuencial = '" + EscaparTexto(numeroMovimiento) + @"'";
                         break;
                     }
                 case "HR":
                     {
-                        strSQLTipoQuery = @"where G_COD = '" + numeroMovimiento + @"'";
+                        strSQLTipoQuery = @"where G_COD = '" + EscaparTexto(numeroMovimiento) + @"'";
                         break;
                     }
                 case "M":
                     {
-                        strSQLTipoQuery = @"where gim_numero_movimiento = '" + numeroMovimiento + @"' and gim_tipo_movimiento = '" + tipoMovimiento + @"' ";
+                        strSQLTipoQuery = @"where gim_numero_movimiento = '" + EscaparTexto(numeroMovimiento) + @"' and gim_tipo_movimiento = '" + EscaparTexto(tipoMovimiento) + @"' ";
                         break;
                     }
                 default:
@@ -63,11 +68,11 @@ namespace Bodega.LogicaDatos
             {
                 DataTable dtsOperadorLogistico = new DataTable("PL_GuiasEtiquetasImpresas");
                 string strSQL = "";
-                strSQL = @"delete from  PL_GuiasEtiquetasImpresas where gim_secuencial = " + secuencia + " and  g_cod= " + hojaRuta + @"
-                           select gim_secuencial,G_COD,gim_numero_movimiento,gim_tipo_movimiento from  PL_GuiasEtiquetasImpresas where gim_secuencial = " + secuencia + " and  g_cod= " + hojaRuta + " ";
+                strSQL = @"delete from  PL_GuiasEtiquetasImpresas where gim_secuencial = '" + EscaparTexto(secuencia) + "' and  g_cod= '" + EscaparTexto(hojaRuta) + @"'
+                           select gim_secuencial,G_COD,gim_numero_movimiento,gim_tipo_movimiento from  PL_GuiasEtiquetasImpresas where gim_secuencial = '" + EscaparTexto(secuencia) + "' and  g_cod= '" + EscaparTexto(hojaRuta) + "' ";
                 if (secuencia.Equals(""))
-                    strSQL = @"delete from  PL_GuiasEtiquetasImpresas where g_cod= " + hojaRuta + @"
-                           select gim_secuencial,G_COD,gim_numero_movimiento,gim_tipo_movimiento from  PL_GuiasEtiquetasImpresas where  g_cod= " + hojaRuta + " ";
+                    strSQL = @"delete from  PL_GuiasEtiquetasImpresas where g_cod= '" + EscaparTexto(hojaRuta) + @"'
+                           select gim_secuencial,G_COD,gim_numero_movimiento,gim_tipo_movimiento from  PL_GuiasEtiquetasImpresas where  g_cod= '" + EscaparTexto(hojaRuta) + "' ";
 
                 this.ComandoSelect = this.CrearComando(strSQL, System.Data.CommandType.Text);
                 this.Recuperar(dtsOperadorLogistico);
@@ -95,7 +100,7 @@ namespace Bodega.LogicaDatos
 	                     FROM CONTROL_TRST 
 	                     LEFT JOIN TRST_GUIADET 
 	                     ON CONTROL_TRST.TRST_MOV=TRST_GUIADET.TRST_MOV and CONTROL_TRST.TRST_TRANSACCION=TRST_GUIADET.TRST_TRANSACCION
-                         where CONTROL_TRST.TRST_TRANSACCION= '" + tipomov + @"'  and CONTROL_TRST.TRST_MOV = '" + nummov + @"'";
+                         where CONTROL_TRST.TRST_TRANSACCION= '" + EscaparTexto(tipomov) + @"'  and CONTROL_TRST.TRST_MOV = '" + EscaparTexto(nummov) + @"'";
 
             DataTable dtsGuiaDet = new DataTable("control_trst");
             this.ComandoSelect = this.CrearComando(strSQL, System.Data.CommandType.Text);
@@ -106,7 +111,7 @@ namespace Bodega.LogicaDatos
         public DataTable getRecuperar_ControlTrst(string tipomov, string nummov)
         {
             string strSQL = @"SELECT  * FROM CONTROL_TRST
-                         where CONTROL_TRST.TRST_TRANSACCION= '" + tipomov + @"'  and CONTROL_TRST.TRST_MOV = '" + nummov + @"'";
+                         where CONTROL_TRST.TRST_TRANSACCION= '" + EscaparTexto(tipomov) + @"'  and CONTROL_TRST.TRST_MOV = '" + EscaparTexto(nummov) + @"'";
 
             DataTable dtsGuiaDet = new DataTable("control");
 
@@ -215,7 +220,7 @@ namespace Bodega.LogicaDatos
         public DataTable getRecuperar_GuiaDet(string tipomov, string nummov)
         {
             string strSQL = @"SELECT  * FROM TRST_GUIADET
-                         where TRST_GUIADET.TRST_TRANSACCION= '" + tipomov + @"'  and TRST_GUIADET.TRST_MOV = '" + nummov + @"'";
+                         where TRST_GUIADET.TRST_TRANSACCION= '" + EscaparTexto(tipomov) + @"'  and TRST_GUIADET.TRST_MOV = '" + EscaparTexto(nummov) + @"'";
 
             DataTable dtsGuiaDet = new DataTable("trst_guiadet");
             this.ComandoSelect = this.CrearComando(strSQL, System.Data.CommandType.Text);
@@ -248,7 +253,7 @@ namespace Bodega.LogicaDatos
                             ct.trst_mov = t.tr_fol
                             and ct.trst_transaccion = t.tr_tipomov
                             where trst_fecha >= getdate()-60 and trst_estado = 'T'
-                            and id_zona = " + zona + @"
+                            and id_zona = '" + EscaparTexto(zona) + @"'
 
                             insert into #tmpct
                             select ct.*
@@ -257,7 +262,7 @@ namespace Bodega.LogicaDatos
                             ct.trst_mov = t.pc_cod
                             and ct.trst_transaccion = 'P'
                             where trst_fecha >= getdate()-60 and trst_estado = 'T'
-                            and p_zona = " + zona + @"
+                            and p_zona = '" + EscaparTexto(zona) + @"'
 
                             select gd.*
                             into #tmpg
@@ -283,7 +288,7 @@ namespace Bodega.LogicaDatos
         public DataTable getRecuperar_Controltrst(string mov)
         {
             string strSQL = @"SELECT  * FROM CONTROL_TRST
-                            where TRST_MOV = '" + mov + @"'";
+                            where TRST_MOV = '" + EscaparTexto(mov) + @"'";
 
             DataTable dtsGuiaDet = new DataTable("control_trst");
             this.ComandoSelect = this.CrearComando(strSQL, System.Data.CommandType.Text);
@@ -296,20 +301,20 @@ namespace Bodega.LogicaDatos
             {
 
                 string strSQL = @"declare @idValija int;
-                        set @idValija = (select TRST_MOV from CONTROL_TRST where TRST_TRANSACCION = '" + tipovalija + @"' and TRST_ESTADO = 'E' and TRST_OBS = '" + tipovalija + idValija + @"' and TRST_FECHA >= GETDATE()-20)
+                        set @idValija = (select TRST_MOV from CONTROL_TRST where TRST_TRANSACCION = '" + EscaparTexto(tipovalija) + @"' and TRST_ESTADO = 'E' and TRST_OBS = '" + EscaparTexto(tipovalija + idValija) + @"' and TRST_FECHA >= GETDATE()-20)
                         
                         select 
 						TRST_MOV,l.id_zona as zona ,TRST_TRANSACCION,ofi.AZT_OFICINA as oficina, ofi.AZT_NOMBRE as nombre,ofi.AZT_DIRECCION1  AS direccion,
                         l.nombre as nombrelocalidad,z.Z_DESC as nombrezna,0 as cajas,0 as fundas,0 as pacas
                         from CONTROL_TRST c with(nolock)                       
                         inner join [dbo].[ASIGNACION_ZONA_TRASPASOS] ofi with(nolock) on
-                        ofi.AZT_OFICINA = '" + oficina + @"'
+                        ofi.AZT_OFICINA = '" + EscaparTexto(oficina) + @"'
                         and ofi.ofi_empresa = 'FAR'
                         inner join tbl_localidad l with(nolock) on
                         ofi.id_localidad = l.id
                         inner join ZONA z with(nolock) on
                         l.id_zona = z.ID_ZONA
-                        where TRST_MOV = @idValija and TRST_TRANSACCION = '" + tipovalija + @"'";
+                        where TRST_MOV = @idValija and TRST_TRANSACCION = '" + EscaparTexto(tipovalija) + @"'";
 
 
                 DataTable dtControl = new DataTable("tbl_envio_valija");
@@ -485,7 +490,7 @@ namespace Bodega.LogicaDatos
 
         public DataTable getDatosSolucion(string idpropietario, string idchofer)
         {
-            string strsql = @"SELECT nd.*,nc.cliente FROM dbo.tbl_novedades_cab nc WITH(NOLOCK) INNER JOIN dbo.tbl_novedades_det nd WITH(nolock) ON nc.codigo = nd.codigo WHERE p_cod = " + idpropietario + @" AND chf_cod = '" + idchofer + "'";
+            string strsql = @"SELECT nd.*,nc.cliente FROM dbo.tbl_novedades_cab nc WITH(NOLOCK) INNER JOIN dbo.tbl_novedades_det nd WITH(nolock) ON nc.codigo = nd.codigo WHERE p_cod = '" + EscaparTexto(idpropietario) + @"' AND chf_cod = '" + EscaparTexto(idchofer) + "'";
             DataTable dt = new DataTable("tbl_novedades_det");
             this.ComandoSelect = this.CrearComando(strsql, System.Data.CommandType.Text);
             this.Recuperar(dt);
@@ -504,14 +509,14 @@ namespace Bodega.LogicaDatos
 FROM dbo.TRST_DATOSRUTA dr WITH(NOLOCK) 
 inner join dbo.TRST_PROPIETARIOS p WITH(NOLOCK) ON dr.propietario = p.p_cod 
 INNER JOIN dbo.TRST_CHOFERES ch WITH(NOLOCK) ON dr.propietario = ch.p_cod AND dr.chofer = ch.chf_cod 
-WHERE dr.estado = 'ACTIVO' and fecha_hora between '" + fechadesde + @"' and '"+fechahasta+@" 23:59'
+WHERE dr.estado = 'ACTIVO' and fecha_hora between '" + EscaparTexto(fechadesde) + @"' and '"+EscaparTexto(fechahasta)+@" 23:59'
 @where
 GROUP BY numero_guia,p.p_cod,p.p_nombre,ch.chf_cod,ch.chf_nombre";
 
             if (!idpropietario.Equals(""))
-                where = " and p.p_cod = '" + idpropietario + @"'";
+                where = " and p.p_cod = '" + EscaparTexto(idpropietario) + @"'";
             if (!codigo_cliente.Equals(""))
-                where = where + " and dr.cliente = '" + codigo_cliente + @"' ";
+                where = where + " and dr.cliente = '" + EscaparTexto(codigo_cliente) + @"' ";
 
             if (!where.Equals(""))
                 strsql = strsql.Replace("@where", where);
@@ -576,17 +581,17 @@ left JOIN trst_tipos td WITH(nolock) ON l.t_domingo = td.nombre
  ";
       
             if (!localidad.Equals(""))
-                where = "(l.id like '" + localidad + @"%' or l.nombre like '%"+ localidad + @"%') ";
+                where = "(l.id like '" + EscaparTexto(localidad) + @"%' or l.nombre like '%"+ EscaparTexto(localidad) + @"%') ";
           
             if (!zona.Equals("")&&!where.Equals(""))
-                where = where + " and z_desc like '%" + zona + @"%'";
+                where = where + " and z_desc like '%" + EscaparTexto(zona) + @"%'";
             else if (!zona.Equals(""))
-                where = " z_desc like '%" + zona + @"%'";
+                where = " z_desc like '%" + EscaparTexto(zona) + @"%'";
            
             if (!estado.Equals("") && !where.Equals(""))
-                where = where + " and l.estado = '" + estado + @"'";
+                where = where + " and l.estado = '" + EscaparTexto(estado) + @"'";
             else if (!estado.Equals(""))
-                where = " l.estado = '"+ estado + @"'";
+                where = " l.estado = '"+ EscaparTexto(estado) + @"'";
 
             if (!where.Equals(""))
                 strsql=strsql+" where "+where;
