@@ -23,7 +23,7 @@ namespace Bodega.LogicaDatos
             {
                 ComandoSelect = CrearComando("WITH " +
 "siguientestraspasos AS ( " +
-"select DISTINCT top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO," +
+"select * from (select DISTINCT top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO," +
 "hd.loc_orden_picking as orden,TR_PRIORIDAD , dbo.FN_PL_NoArticulosTotalTraspaso(tc.TR_FOL,tc.TR_TIPOMOV) AS cantidad,convert(nvarchar(8),tc.TR_FECEM,12) TR_FECEM " +
 "FROM dbo.TRASPASOCAB tc WITH(NOLOCK) " +
 "INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) " +
@@ -41,9 +41,9 @@ namespace Bodega.LogicaDatos
 "  and TR_TIPOORG not in ('PP') and TR_REGIONUBICACION not in ('VARIOS','VARIOS1') and tc.TR_TIPOMOV not in (select parm_tipo_movimiento from [dbo].[PL_PAR_AmbienteEmpresa] as p " +
 "with(nolock)where p.parm_movimiento='TRASPASOS' and parm_estado='A'AND parm_tipo_origen='PF')"+
 "AND dbo.LG_entrega_transporte(hd.id) = 1 " +
-"group by td.TRD_CAND,tc.TR_FOL,td.TR_TIPOMOV,hd.loc_orden_picking,hd.hora_picking,hd.hora_transporte,TR_PRIORIDAD,tc.TR_FOL,tc.TR_TIPOMOV, TR_FECEM ORDER BY hd.loc_orden_picking asc,cantidad asc " +
+"group by td.TRD_CAND,tc.TR_FOL,td.TR_TIPOMOV,hd.loc_orden_picking,hd.hora_picking,hd.hora_transporte,TR_PRIORIDAD,tc.TR_FOL,tc.TR_TIPOMOV, TR_FECEM ORDER BY hd.loc_orden_picking asc,cantidad asc ) t1 " +
 "UNION " +
-"select DISTINCT top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, dbo.FN_PL_ObtenerPrioridadPicking(hd.id) as orden, TR_PRIORIDAD  " +
+"select * from (select DISTINCT top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, dbo.FN_PL_ObtenerPrioridadPicking(hd.id) as orden, TR_PRIORIDAD  " +
 ", dbo.FN_PL_NoArticulosTotalTraspaso(tc.TR_FOL,tc.TR_TIPOMOV) AS cantidad,convert(nvarchar(8),tc.TR_FECEM,12) TR_FECEM  " +
 "FROM dbo.TRASPASOCAB tc WITH(NOLOCK) " +
 "INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) " +
@@ -61,9 +61,9 @@ namespace Bodega.LogicaDatos
 "CASE WHEN LEN(CONVERT(VARCHAR,datepart(minute,GETDATE())))=1 THEN '0'+CONVERT(VARCHAR,datepart(minute,GETDATE()))  ELSE CONVERT(VARCHAR,datepart(minute,GETDATE())) END " +
 ")  " +
 "AND dbo.LG_entrega_transporte(hd.id) = 1 " +
-"group by td.TRD_CAND,tc.TR_FOL,td.TR_TIPOMOV,hd.loc_orden_picking,hd.hora_picking,hd.hora_transporte,TR_PRIORIDAD,hd.id,tc.TR_FOL,tc.TR_TIPOMOV,TR_FECEM ORDER BY orden asc,cantidad asc " +
+"group by td.TRD_CAND,tc.TR_FOL,td.TR_TIPOMOV,hd.loc_orden_picking,hd.hora_picking,hd.hora_transporte,TR_PRIORIDAD,hd.id,tc.TR_FOL,tc.TR_TIPOMOV,TR_FECEM ORDER BY orden asc,cantidad asc ) t2 " +
 " UNION " +
-" " +
+" select * from ( " +
 "select DISTINCT top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO,  isnull(dbo.FN_PL_ObtenerPr" +
 "ioridadPicking(hd.id)*4,99999)  as orden, TR_PRIORIDAD  , dbo.FN_PL_NoArticulosTotalTraspaso(tc.TR_FOL,tc.TR_TIPOMOV) AS cantidad,convert(nvarchar(8),tc.TR_FECEM,12) TR_FECEM   " +
 "FROM dbo.TRASPASOCAB tc WITH(NOLOCK) INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) ON tc.TR_FOL = td.TR_FOL AND tc.TR_TIPOMOV = td.TR_TIPOMOV  INNER JOIN dbo.UBICACION ub WITH(NOLOCK) ON " +
@@ -72,14 +72,14 @@ namespace Bodega.LogicaDatos
 "AND SUBSTRING(ub.UB_DETAL, 1, 1) = '" + pasillo + "' AND SUBSTRING(ub.UB_DETAL,3,2)>= '" + estanteini + "' AND SUBSTRING(ub.UB_DETAL,3,2) <= '" + estantefin + "' " +
 "   and tc.TR_TIPOMOV not in (select parm_tipo_movimiento from [dbo].[PL_PAR_AmbienteEmpresa] as p with(nolock)where p.parm_movimiento='TRASPASOS' and parm_estado='A'AND parm_t" +
 "ipo_origen='PF') and\t dbo.LG_entrega_transporte(hd.id) = 0 group by td.TRD_CAND,tc.TR_FOL,td.TR_TIPOMOV,hd.loc_orden_picking,hd.hora_picking,hd.hora_transporte,TR_PRIORIDAD,hd.id,tc.TR_FOL,tc" +
-".TR_TIPOMOV,TR_FECEM ORDER BY orden asc,cantidad asc " +
+".TR_TIPOMOV,TR_FECEM ORDER BY orden asc,cantidad asc ) t3 " +
 " UNION " +
-"select DISTINCT top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking, '23:59') AS HORAPEDIDO, hd.hora_transporte as HORADESPACHO, hd.loc_orden_picking as orden,TR_PRIORIDAD" +
+"select * from (select DISTINCT top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking, '23:59') AS HORAPEDIDO, hd.hora_transporte as HORADESPACHO, hd.loc_orden_picking as orden,TR_PRIORIDAD" +
 ",dbo.FN_PL_NoArticulosTotalTraspaso(tc.TR_FOL,tc.TR_TIPOMOV) AS cantidad,convert(nvarchar(8),tc.TR_FECEM,12) TR_FECEM " +
 "FROM dbo.TRASPASOCAB tc WITH(NOLOCK) INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) ON tc.TR_FOL = td.TR_FOL AND tc.TR_TIPOMOV = td.TR_TIPOMOV INNER JOIN dbo.UBICACION ub WITH(NOLOCK) ON td.ub_id = ub.ub_id AND td.pr_cod = ub.pr_cod LEFT JOIN dbo.tbl_localidad hd WITH" +
 "(NOLOCK) on tc.tr_idlocalidad = hd.id WHERE tc.TR_ESTADO = 'A' AND tc.TR_ESTCONF = 'N' and TR_TIPOORG not in ('PP') and TR_REGIONUBICACION not in ('VARIOS','VARIOS1') AND tc.TR_FECEM >= GETDATE() - 15  AND SUBSTRING(ub.UB_DETAL, 1, 1) = '" + pasillo + "' AND SUBSTRING(ub.UB_DETAL, 3, 2)>= '" + estanteini + "' AND SUBSTRING(ub.UB_DETAL, 3, 2) <= '" + estantefin + "' " +
 "  and tc.TR_TIPOMOV not in (select parm_tipo_movimiento from[dbo].[PL_PAR_AmbienteEmpresa] as p with(nolock) where p.parm_movimiento='TRASPASOS' and parm_estado='A'AND parm_tipo_origen='PF') AND TR_PRIORIDAD IN (0,1) " +
-"ORDER BY  TR_PRIORIDAD,orden asc, cantidad asc" +
+"ORDER BY  TR_PRIORIDAD,orden asc, cantidad asc) t4 " +
 ") " +
 "SELECT DISTINCT top " + numeropedidos + " * FROM siguientestraspasos WITH(NOLOCK) ORDER BY TR_PRIORIDAD,orden asc, cantidad asc", System.Data.CommandType.Text);
             }
@@ -103,7 +103,7 @@ namespace Bodega.LogicaDatos
             {
                 ComandoSelect = CrearComando("WITH " +
 "siguientestraspasos AS ( " +
-"select DISTINCT top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO," +
+"select * from (select DISTINCT top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO," +
 "hd.loc_orden_picking as orden,TR_PRIORIDAD , dbo.FN_PL_NoArticulosTotalTraspaso(tc.TR_FOL,tc.TR_TIPOMOV) AS cantidad " +
 "FROM dbo.TRASPASOCAB tc WITH(NOLOCK) " +
 "INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) " +
@@ -122,9 +122,9 @@ namespace Bodega.LogicaDatos
 "with(nolock)where p.parm_movimiento='TRASPASOS' and parm_estado='A'AND parm_tipo_origen='PF')"+
 "AND dbo.LG_entrega_transporte(hd.id) = 1 " +
 "group by td.TRD_CAND,tc.TR_FOL,td.TR_TIPOMOV,hd.loc_orden_picking,hd.hora_picking,hd.hora_transporte,TR_PRIORIDAD,tc.TR_FOL,tc.TR_TIPOMOV " +
-"ORDER BY cantidad asc " +
+"ORDER BY cantidad asc ) t1 " +
 "UNION " +
-"select DISTINCT top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, dbo.FN_PL_ObtenerPrioridadPicking(hd.id) as orden, TR_PRIORIDAD  " +
+"select * from (select DISTINCT top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, dbo.FN_PL_ObtenerPrioridadPicking(hd.id) as orden, TR_PRIORIDAD  " +
 ", dbo.FN_PL_NoArticulosTotalTraspaso(tc.TR_FOL,tc.TR_TIPOMOV) AS cantidad " +
 "FROM dbo.TRASPASOCAB tc WITH(NOLOCK) " +
 "INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) " +
@@ -143,9 +143,9 @@ namespace Bodega.LogicaDatos
 ")  " +
 "AND dbo.LG_entrega_transporte(hd.id) = 1" +
 "group by td.TRD_CAND,tc.TR_FOL,td.TR_TIPOMOV,hd.loc_orden_picking,hd.hora_picking,hd.hora_transporte,TR_PRIORIDAD,hd.id,tc.TR_FOL,tc.TR_TIPOMOV " +
-"ORDER BY cantidad asc " +
+"ORDER BY cantidad asc ) t2 " +
 " UNION " +
-" " +
+" select * from ( " +
 "select DISTINCT top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking, '23:59') AS HORAPEDIDO, hd.hora_transporte as HORADESPACHO,  isnull(dbo.FN_PL_ObtenerPrioridadPicking(hd.id) * 4, 99999) as orden, TR_PRIORIDAD  , dbo.FN_PL_NoArticulosTotalTraspaso(tc.TR_FOL, tc.TR_TIPOMOV) AS cantidad " +
 " " +
 "FROM dbo.TRASPASOCAB tc WITH(NOLOCK) INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) ON tc.TR_FOL = td.TR_FOL AND tc.TR_TIPOMOV = td.TR_TIPOMOV  INNER JOIN dbo.UBICACION ub WITH(NOLOCK) ON " +
@@ -154,15 +154,15 @@ namespace Bodega.LogicaDatos
 "AND SUBSTRING(ub.UB_DETAL, 1, 1) = '" + pasillo + "' AND SUBSTRING(ub.UB_DETAL,3,2)>= '" + estanteini + "' AND SUBSTRING(ub.UB_DETAL,3,2) <= '" + estantefin + "' " +
 "   and tc.TR_TIPOMOV not in (select parm_tipo_movimiento from [dbo].[PL_PAR_AmbienteEmpresa] as p with(nolock)where p.parm_movimiento='TRASPASOS' and parm_estado='A'AND parm_t" +
 "ipo_origen='PF') and   dbo.LG_entrega_transporte(hd.id) = 0 group by td.TRD_CAND, tc.TR_FOL, td.TR_TIPOMOV, hd.loc_orden_picking, hd.hora_picking, hd.hora_transporte, TR_PRIORIDAD, hd.id, tc.TR_FOL, tc.TR_TIPOMOV " +
-"ORDER BY cantidad asc " +
+"ORDER BY cantidad asc ) t3 " +
 " UNION " +
-"select DISTINCT top " + numeropedidos + " tc.TR_FOL, td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO, hd.hora_transporte as HORADESPACHO, 0 as orden, dbo.FN_PL_NoArticulosTotalTraspaso(tc.TR_FOL, tc.TR_TIPOMOV) TR_PRIORIDAD" +
+"select * from (select DISTINCT top " + numeropedidos + " tc.TR_FOL, td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO, hd.hora_transporte as HORADESPACHO, 0 as orden, dbo.FN_PL_NoArticulosTotalTraspaso(tc.TR_FOL, tc.TR_TIPOMOV) TR_PRIORIDAD" +
 ",0 AS cantidad " +
 "FROM dbo.TRASPASOCAB tc WITH(NOLOCK) INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) ON tc.TR_FOL = td.TR_FOL AND tc.TR_TIPOMOV = td.TR_TIPOMOV INNER JOIN dbo.UBICACION ub WITH(NOLOCK) ON td.ub_id=ub.ub_id AND td.pr_cod = ub.pr_cod LEFT JOIN dbo.tbl_localidad hd WITH" +
 "(NOLOCK) on tc.tr_idlocalidad = hd.id WHERE tc.TR_ESTADO = 'A' AND tc.TR_ESTCONF = 'N' and TR_TIPOORG not in ('PP') and TR_REGIONUBICACION not in ('VARIOS','VARIOS1') AND tc.TR_FECEM>= GETDATE()-15 AND SUBSTRING(ub.UB_DETAL, 1, 1) = '" + pasillo + "' AND SUBSTRING(ub.UB_DETAL,3,2)>= '" + estanteini + "' AND SUBSTRING(ub.UB" +
 "_DETAL,3,2) <= '" + estantefin + "' " +
 "  and tc.TR_TIPOMOV not in (select parm_tipo_movimiento from [dbo].[PL_PAR_AmbienteEmpresa] as p with(nolock)where p.parm_movimiento='TRASPASOS' and parm_estado='A'AND parm_tipo_origen='PF') AND TR_PRIORIDAD IN (0,1) " +
-"ORDER BY TR_PRIORIDAD" +
+"ORDER BY TR_PRIORIDAD) t4 " +
 ") " +
 "" +
 "SELECT DISTINCT top " + numeropedidos + " * FROM siguientestraspasos WITH(NOLOCK) ORDER BY cantidad asc,TR_PRIORIDAD asc", System.Data.CommandType.Text);
@@ -200,19 +200,19 @@ namespace Bodega.LogicaDatos
             {
                 string hora = "CASE WHEN LEN(CONVERT(VARCHAR,datepart(hour,GETDATE())))=1 THEN '0'+CONVERT(VARCHAR,datepart(hour,GETDATE())) ELSE CONVERT(VARCHAR,datepart(hour,GETDATE())) END " +
                     "+':'+ CASE WHEN LEN(CONVERT(VARCHAR,datepart(minute,GETDATE())))=1 THEN '0'+CONVERT(VARCHAR,datepart(minute,GETDATE())) ELSE CONVERT(VARCHAR,datepart(minute,GETDATE())) END";
-                string rama = "select DISTINCT top (@numero) tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO,{0}" + fecha + " " +
+                string rama = "select * from (select DISTINCT top (@numero) tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO,{0}" + fecha + " " +
                     "FROM dbo.TRASPASOCAB tc WITH(NOLOCK) INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) ON tc.TR_FOL = td.TR_FOL AND tc.TR_TIPOMOV = td.TR_TIPOMOV " +
                     "INNER JOIN dbo.UBICACION ub WITH(NOLOCK) ON td.ub_id=ub.ub_id AND td.pr_cod = ub.pr_cod LEFT JOIN dbo.tbl_localidad hd WITH(NOLOCK) on tc.tr_idlocalidad = hd.id " +
                     "WHERE tc.TR_ESTADO = 'A' AND tc.TR_ESTCONF = 'N' and TR_TIPOORG not in ('PP') and TR_REGIONUBICACION not in ('VARIOS','VARIOS1') AND tc.TR_FECEM>= GETDATE()-15 " +
                     "AND SUBSTRING(ub.UB_DETAL,1,1) = @pasillo AND SUBSTRING(ub.UB_DETAL,3,2) >= @estanteini AND SUBSTRING(ub.UB_DETAL,3,2) <= @estantefin " +
                     "and tc.TR_TIPOMOV not in (select parm_tipo_movimiento from [dbo].[PL_PAR_AmbienteEmpresa] as p with(nolock) where p.parm_movimiento='TRASPASOS' and parm_estado='A' AND parm_tipo_origen='PF') " +
-                    "AND {1} ORDER BY " + orden;
+                    "AND {1} ORDER BY " + orden + ") t{2}";
                 string cantidad = "TR_PRIORIDAD,dbo.FN_PL_NoArticulosTotalTraspaso(tc.TR_FOL,tc.TR_TIPOMOV) AS cantidad";
                 ComandoSelect = CrearComando("WITH siguientestraspasos AS ( " +
-                    string.Format(rama, "hd.loc_orden_picking as orden," + cantidad, "(hd.hora_picking >= " + hora + ") AND dbo.LG_entrega_transporte(hd.id) = 1") + " UNION " +
-                    string.Format(rama, "dbo.FN_PL_ObtenerPrioridadPicking(hd.id) as orden," + cantidad, "(hd.hora_picking <= " + hora + ") AND dbo.LG_entrega_transporte(hd.id) = 1") + " UNION " +
-                    string.Format(rama, "isnull(dbo.FN_PL_ObtenerPrioridadPicking(hd.id)*4,99999) as orden," + cantidad, "dbo.LG_entrega_transporte(hd.id) = 0") + " UNION " +
-                    string.Format(rama, urgentes, "TR_PRIORIDAD IN (0,1)") +
+                    string.Format(rama, "hd.loc_orden_picking as orden," + cantidad, "(hd.hora_picking >= " + hora + ") AND dbo.LG_entrega_transporte(hd.id) = 1", 1) + " UNION " +
+                    string.Format(rama, "dbo.FN_PL_ObtenerPrioridadPicking(hd.id) as orden," + cantidad, "(hd.hora_picking <= " + hora + ") AND dbo.LG_entrega_transporte(hd.id) = 1", 2) + " UNION " +
+                    string.Format(rama, "isnull(dbo.FN_PL_ObtenerPrioridadPicking(hd.id)*4,99999) as orden," + cantidad, "dbo.LG_entrega_transporte(hd.id) = 0", 3) + " UNION " +
+                    string.Format(rama, urgentes, "TR_PRIORIDAD IN (0,1)", 4) +
                     ") SELECT DISTINCT top (@numero) * FROM siguientestraspasos WITH(NOLOCK) ORDER BY " + orden, System.Data.CommandType.Text);
                 AgregarParametro(ComandoSelect, "@numero", Convert.ToInt32(numeropedidos));
                 AgregarParametro(ComandoSelect, "@pasillo", pasillo);
