@@ -417,7 +417,7 @@ namespace Bodega.LogicaDatos
                         EjecutarNoQuery(ComandoUpdate);
                     }                    
                 }
-                if ((dtTraspasoCab != null) && (dtTraspasoCabEx.Rows.Count == 0))
+                if ((dtTraspasoCab != null) && (dtTraspasoCabEx == null || dtTraspasoCabEx.Rows.Count == 0))
                 {
                     if (dtTraspasoCab.Rows.Count > 0)
                         Grabar(dtTraspasoCab);
