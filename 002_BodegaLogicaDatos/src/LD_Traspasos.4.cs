@@ -44,7 +44,7 @@ namespace Bodega.LogicaDatos
                 // hora_picking fail both time comparisons, so they can only come from the last two
                 // branches.
                 query = @"WITH siguientestraspasos AS
-                ( select  top " + numeropedidos + @" tc.TR_FOL,td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, isnull(hd.loc_orden_picking,99999) as orden,TR_PRIORIDAD  ,sum(td.trd_cand) as CantidadItems,count(td.PR_COD) as numItems
+                ( select * from (select  top " + numeropedidos + @" tc.TR_FOL,td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, isnull(hd.loc_orden_picking,99999) as orden,TR_PRIORIDAD  ,sum(td.trd_cand) as CantidadItems,count(td.PR_COD) as numItems
                 FROM dbo.TRASPASOCAB tc WITH(NOLOCK)
 			    INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) ON tc.TR_FOL = td.TR_FOL AND tc.TR_TIPOMOV = td.TR_TIPOMOV
 			    INNER JOIN dbo.UBICACION ub WITH(NOLOCK) ON td.ub_id=ub.ub_id AND td.pr_cod = ub.pr_cod
@@ -66,11 +66,11 @@ namespace Bodega.LogicaDatos
 	            AND dbo.LG_entrega_transporte(hd.id) = 1
 			    group by tc.TR_FOL,td.TR_TIPOMOV,hd.hora_picking,hd.hora_transporte,TR_PRIORIDAD,hd.loc_orden_picking
 			    having sum(td.trd_cand)>" + nArticulos + " and count(td.PR_COD)>" + nItems + @" 
-			    order BY CantidadItems asc  
+			    order BY CantidadItems asc) t1  
 
 			    UNION
                 
-                select  top " + numeropedidos + @" tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking, '23:59') AS HORAPEDIDO, hd.hora_transporte as HORADESPACHO,
+                select * from (select  top " + numeropedidos + @" tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking, '23:59') AS HORAPEDIDO, hd.hora_transporte as HORADESPACHO,
                  
 			    isnull(dbo.FN_PL_ObtenerPrioridadPicking(hd.id), 99999) as orden, TR_PRIORIDAD ,sum(td.trd_cand) as CantidadItems,count(td.PR_COD) as numItems
 
@@ -100,11 +100,11 @@ namespace Bodega.LogicaDatos
 			    group by tc.TR_FOL, td.TR_TIPOMOV, hd.hora_picking, hd.hora_transporte, hd.id, TR_PRIORIDAD
 			    
 	            having sum(td.trd_cand)>" + nArticulos + " and count(td.PR_COD)>" + nItems + @" 
-			    order BY CantidadItems asc
+			    order BY CantidadItems asc) t2
 			    
 			    UNION
 
-			    select  top " + numeropedidos + @" tc.TR_FOL, td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO, hd.hora_transporte as HORADESPACHO,
+			    select * from (select  top " + numeropedidos + @" tc.TR_FOL, td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO, hd.hora_transporte as HORADESPACHO,
 			    
 			    isnull(dbo.FN_PL_ObtenerPrioridadPicking(hd.id)*4,99999) as orden, TR_PRIORIDAD, sum(td.trd_cand) as CantidadItems, count(td.PR_COD) as numItems
   				        
@@ -125,11 +125,11 @@ namespace Bodega.LogicaDatos
 			    group by tc.TR_FOL, td.TR_TIPOMOV, hd.hora_picking, hd.hora_transporte, hd.id, TR_PRIORIDAD
 			    
 	            having sum(td.trd_cand)>" + nArticulos + " and count(td.PR_COD)>" + nItems + @" 
-			    order BY CantidadItems asc
+			    order BY CantidadItems asc) t3
 			    
 			    UNION
 
-			    select  top " + numeropedidos + @" tc.TR_FOL, td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO, hd.hora_transporte as HORADESPACHO, 
+			    select * from (select  top " + numeropedidos + @" tc.TR_FOL, td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO, hd.hora_transporte as HORADESPACHO, 
 			    0 as orden, sum(td.trd_cand) as TR_PRIORIDAD,0 as CantidadItems, count(td.PR_COD) as numItems
 			    FROM dbo.TRASPASOCAB tc WITH(NOLOCK)
 			    INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) ON tc.TR_FOL = td.TR_FOL AND tc.TR_TIPOMOV = td.TR_TIPOMOV
@@ -144,7 +144,7 @@ namespace Bodega.LogicaDatos
                 and tc.TR_TIPOMOV not in (select parm_tipo_movimiento from[dbo].[PL_PAR_AmbienteEmpresa] as p with(nolock)where p.parm_movimiento='TRASPASOS' and parm_estado='A'AND parm_tipo_origen='PF')                
 			    AND TR_PRIORIDAD IN (0,1)
 			    group by tc.TR_FOL, td.TR_TIPOMOV, hd.hora_picking,hd.hora_transporte, TR_PRIORIDAD
-			    having sum(td.trd_cand)>" + nArticulos + " and count(td.PR_COD)>" + nItems + @" order BY TR_PRIORIDAD asc
+			    having sum(td.trd_cand)>" + nArticulos + " and count(td.PR_COD)>" + nItems + @" order BY TR_PRIORIDAD asc) t4
 			    )
                 SELECT DISTINCT top " + numeropedidos + @" * FROM siguientestraspasos WITH(NOLOCK)
 ORDER BY CantidadItems asc,TR_PRIORIDAD asc";
