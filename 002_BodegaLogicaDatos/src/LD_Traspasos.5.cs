@@ -56,7 +56,7 @@ namespace Bodega.LogicaDatos
                 // appear once per distinct orden.
                 string Comando = "WITH siguientestraspasos AS "+
                 "( "+
-                "select  top " + numeropedidos +
+                "select * from (select  top " + numeropedidos +
                     " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO,"+"isnull(hd.loc_orden_picking,99999) as orden,TR_PRIORIDAD  " +
                     " ,sum(td.trd_cand) as CantidadItems,count(td.PR_COD) as numItems,convert(nvarchar(8),tc.TR_FECEM,12) TR_FECEM "+
                     " FROM dbo.TRASPASOCAB tc WITH(NOLOCK) "+
@@ -84,9 +84,9 @@ namespace Bodega.LogicaDatos
 
                     " group by tc.TR_FOL,td.TR_TIPOMOV,hd.hora_picking,hd.hora_transporte,TR_PRIORIDAD,hd.loc_orden_picking,TR_FECEM "+
                     " having sum(td.trd_cand)>" + nArticulos + " and count(td.PR_COD)>" + nItems + " " +
-                    " order BY hd.loc_orden_picking, CantidadItems desc " +
+                    " order BY hd.loc_orden_picking, CantidadItems desc ) b1 " +
             "UNION "
-            +"select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO,"
+            +"select * from (select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO,"
             + "  isnull(dbo.FN_PL_ObtenerPrioridadPicking(hd.id),99999) as orden, TR_PRIORIDAD " +
                     " ,sum(td.trd_cand) as CantidadItems,count(td.PR_COD) as numItems,convert(nvarchar(8),tc.TR_FECEM,12) TR_FECEM  "+
                     " FROM dbo.TRASPASOCAB tc WITH(NOLOCK) "+
@@ -115,9 +115,9 @@ namespace Bodega.LogicaDatos
                     " AND dbo.LG_entrega_transporte(hd.id) = 1  " +
                     " group by tc.TR_FOL,td.TR_TIPOMOV,hd.hora_picking,hd.hora_transporte,hd.id,TR_PRIORIDAD,TR_FECEM "+
                     " having sum(td.trd_cand)>" + nArticulos + " and count(td.PR_COD)>" + nItems + " " +
-                    " order BY Orden, CantidadItems desc " +
+                    " order BY Orden, CantidadItems desc ) b2 " +
                 "UNION "
-                + "select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO,"
+                + "select * from (select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO,"
                 + "  isnull(dbo.FN_PL_ObtenerPrioridadPicking(hd.id)*4,99999) as orden, TR_PRIORIDAD " +
                         " ,sum(td.trd_cand) as CantidadItems,count(td.PR_COD) as numItems,convert(nvarchar(8),tc.TR_FECEM,12) TR_FECEM  "+
                         " FROM dbo.TRASPASOCAB tc WITH(NOLOCK) "+
@@ -139,7 +139,7 @@ namespace Bodega.LogicaDatos
                         " AND dbo.LG_entrega_transporte(hd.id) = 0  " +
                         " group by tc.TR_FOL,td.TR_TIPOMOV,hd.hora_picking,hd.hora_transporte,hd.id,TR_PRIORIDAD,TR_FECEM "+
                         " having sum(td.trd_cand)>" + nArticulos + " and count(td.PR_COD)>" + nItems + " " +
-                        " order BY orden, CantidadItems desc " +
+                        " order BY orden, CantidadItems desc ) b3 " +
                      " UNION ";                
                  
 
@@ -150,7 +150,7 @@ namespace Bodega.LogicaDatos
             // test, and here orden is loc_orden_picking without a default. The outer SELECT
             // applies TOP again after DISTINCT, ranking by priority, then orden, then quantity,
             // all descending.
-            string Comando2 = "select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV, " +
+            string Comando2 = "select * from (select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV, " +
                 " ISNULL(hd.hora_picking, '23:59') AS HORAPEDIDO, hd.hora_transporte as HORADESPACHO, " +
                 "  hd.loc_orden_picking as orden,TR_PRIORIDAD  ,sum(td.trd_cand) as CantidadItems,count(td.PR_COD) as numItems,convert(nvarchar(8),tc.TR_FECEM,12) TR_FECEM FROM dbo.TRASPASOCAB tc WITH(NOLOCK) " +
                 " INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) ON tc.TR_FOL = td.TR_FOL AND tc.TR_TIPOMOV = td.TR_TIPOMOV " +
@@ -175,7 +175,7 @@ namespace Bodega.LogicaDatos
                 " AND TR_PRIORIDAD IN (0,1)" +
                 " group by tc.TR_FOL, td.TR_TIPOMOV, hd.hora_picking, hd.hora_transporte, TR_PRIORIDAD,hd.loc_orden_picking,TR_FECEM" +
                 " having sum(td.trd_cand)>" + nArticulos + " and count(td.PR_COD)>" + nItems + " " +
-                " order BY TR_PRIORIDAD desc,orden desc, CantidadItems desc" +
+                " order BY TR_PRIORIDAD desc,orden desc, CantidadItems desc) b4" +
                 ") SELECT DISTINCT top " + numeropedidos + " * FROM siguientestraspasos WITH(NOLOCK) ORDER BY TR_PRIORIDAD desc,orden desc,CantidadItems desc";
 
                 // Concatenation order matters, because Comando ends in UNION and expects Comando2
