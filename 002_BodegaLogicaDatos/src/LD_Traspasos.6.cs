@@ -39,7 +39,7 @@ namespace Bodega.LogicaDatos
                 // how orden is computed. The current hour and minute are zero-padded into "HH:mm"
                 // (9:05 becomes "09:05") so the text comparison with hora_picking sorts in time
                 // order.
-                sConsulta = "WITH siguientestraspasos AS (" +
+                sConsulta = "WITH siguientestraspasos AS (select * from (" +
                             " select  top " + nPedidos +
                             " tc.TR_FOL,td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, isnull(hd.loc_orden_picking,99999) as orden,TR_PRIORIDAD " +
                     " " +
@@ -74,11 +74,11 @@ namespace Bodega.LogicaDatos
                             " group by tc.TR_FOL,td.TR_TIPOMOV,hd.hora_picking,hd.hora_transporte,TR_PRIORIDAD,hd.loc_orden_picking," +
                             "TR_FECEM" +
                             " having sum(td.trd_cand)> @nArticulos and count(td.PR_COD)> @nItems" +
-                            " order BY hd.loc_orden_picking, CantidadItems asc " +
+                            " order BY hd.loc_orden_picking, CantidadItems asc) t1 " +
 
                             " UNION " +
 
-                            " select  top " + nPedidos +
+                            " select * from (select  top " + nPedidos +
                             " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, " +
                             " isnull(dbo.FN_PL_ObtenerPrioridadPicking(hd.id),99999) as orden, TR_PRIORIDAD " +
                             " ,sum(td.trd_cand) as CantidadItems,count(td.PR_COD) as numItems" +
@@ -109,11 +109,11 @@ namespace Bodega.LogicaDatos
                             " group by tc.TR_FOL,td.TR_TIPOMOV,hd.hora_picking,hd.hora_transporte,hd.id,TR_PRIORIDAD," +
                             "TR_FECEM " +
                             " having sum(td.trd_cand)> @nArticulos and count(td.PR_COD)> @nItems" +
-                            " order BY Orden, CantidadItems asc " +
+                            " order BY Orden, CantidadItems asc) t2 " +
 
                             " UNION " +
 
-                            " select  top " + nPedidos +
+                            " select * from (select  top " + nPedidos +
                             " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, " +
                            " isnull(dbo.FN_PL_ObtenerPrioridadPicking(hd.id)*4,99999) as orden, TR_PRIORIDAD " +
                             " ,sum(td.trd_cand) as CantidadItems,count(td.PR_COD) as numItems" +
@@ -139,8 +139,8 @@ namespace Bodega.LogicaDatos
                             " group by tc.TR_FOL,td.TR_TIPOMOV,hd.hora_picking,hd.hora_transporte,hd.id,TR_PRIORIDAD," +
                             "TR_FECEM " +
                             " having sum(td.trd_cand)> @nArticulos and count(td.PR_COD)> @nItems" +
-                            " order BY orden, CantidadItems asc " +
-                " UNION " +
+                            " order BY orden, CantidadItems asc) t3 " +
+                " UNION select * from (" +
 
                 " select  top " + nPedidos +
                             " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking, '23:59') AS HORAPEDIDO, hd.hora_transporte as HORADESPACHO," +
@@ -171,7 +171,7 @@ namespace Bodega.LogicaDatos
                  "hd.loc_orden_picking,TR_FECEM " +
 
                             " having sum(td.trd_cand)> @nArticulos and count(td.PR_COD)> @nItems" +
-                            " order BY TR_PRIORIDAD asc,orden asc, CantidadItems asc)" +
+                            " order BY TR_PRIORIDAD asc,orden asc, CantidadItems asc) t4)" +
 
                             " SELECT DISTINCT top " + nPedidos + " * FROM siguientestraspasos WITH(NOLOCK) " +
                 " ORDER BY TR_PRIORIDAD asc,orden asc, CantidadItems asc ";
