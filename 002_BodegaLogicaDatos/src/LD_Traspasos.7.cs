@@ -233,7 +233,7 @@ namespace Bodega.LogicaDatos
                 // never exceeds cantidad. The outer sort on orden and then priority decides which
                 // rows survive.
                 busqueda = @" WITH siguientestraspasos AS (                         
-                    select DISTINCT top " + cantidad + @" tc.TR_FOL,td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,
+                    select * from (select DISTINCT top " + cantidad + @" tc.TR_FOL,td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,
                         hd.hora_transporte as HORADESPACHO, hd.loc_orden_picking as orden,TR_PRIORIDAD
                         FROM dbo.TRASPASOCAB tc WITH(NOLOCK) 
                         INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) ON tc.TR_FOL = td.TR_FOL AND tc.TR_TIPOMOV = td.TR_TIPOMOV
@@ -254,9 +254,9 @@ namespace Bodega.LogicaDatos
                         and tc.TR_TIPOMOV not in (select parm_tipo_movimiento from [dbo].[PL_PAR_AmbienteEmpresa] as p with(nolock)
                                                     where p.parm_movimiento='TRASPASOS' and parm_estado='A'AND parm_tipo_origen='PF') 
             AND dbo.LG_entrega_transporte(hd.id) = 1
-            ORDER BY hd.loc_orden_picking
+            ORDER BY hd.loc_orden_picking) b1
                         UNION 
-            select DISTINCT top " + cantidad + @" tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,
+            select * from (select DISTINCT top " + cantidad + @" tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,
                         hd.hora_transporte as HORADESPACHO, dbo.FN_PL_ObtenerPrioridadPicking(hd.id) as orden, TR_PRIORIDAD 
                          FROM dbo.TRASPASOCAB tc WITH(NOLOCK) 
                         INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) ON tc.TR_FOL = td.TR_FOL AND tc.TR_TIPOMOV = td.TR_TIPOMOV
@@ -279,10 +279,10 @@ namespace Bodega.LogicaDatos
                         END 
                         ) 
             AND dbo.LG_entrega_transporte(hd.id) = 1
-            ORDER BY orden 
+            ORDER BY orden ) b2
 
             UNION  
-            select DISTINCT top " + cantidad + @" tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,
+            select * from (select DISTINCT top " + cantidad + @" tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,
                         hd.hora_transporte as HORADESPACHO, 
                         isnull(dbo.FN_PL_ObtenerPrioridadPicking(hd.id)*4,99999)  as orden, TR_PRIORIDAD  
                          FROM dbo.TRASPASOCAB tc WITH(NOLOCK) 
@@ -297,9 +297,9 @@ namespace Bodega.LogicaDatos
                         and tc.TR_TIPOMOV not in (select parm_tipo_movimiento from [dbo].[PL_PAR_AmbienteEmpresa] as p with(nolock)
                                                     where p.parm_movimiento='TRASPASOS' and parm_estado='A'AND parm_tipo_origen='PF') 
 				and	dbo.LG_entrega_transporte(hd.id) = 0  
-            ORDER BY orden 
+            ORDER BY orden ) b3
             UNION
-            select DISTINCT top " + cantidad + @" tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,
+            select * from (select DISTINCT top " + cantidad + @" tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,
                         hd.hora_transporte as HORADESPACHO, 0 as orden,dbo.FN_PL_ObtenerPrioridadPicking(hd.id) TR_PRIORIDAD
                         FROM dbo.TRASPASOCAB tc WITH(NOLOCK) 
                         INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) ON tc.TR_FOL = td.TR_FOL AND tc.TR_TIPOMOV = td.TR_TIPOMOV
@@ -310,7 +310,7 @@ namespace Bodega.LogicaDatos
                         AND SUBSTRING(ub.UB_DETAL,1,1) = '" + pasillo + @"' AND SUBSTRING(ub.UB_DETAL,3,2)>= '" + estanteini + @"' AND SUBSTRING(ub.UB_DETAL,3,2) <= '" + estantefin + @"' 
                         and tc.TR_TIPOMOV not in (select parm_tipo_movimiento from [dbo].[PL_PAR_AmbienteEmpresa] as p with(nolock)
                                                     where p.parm_movimiento='TRASPASOS' and parm_estado='A'AND parm_tipo_origen='PF') AND TR_PRIORIDAD IN (0,1)
-            ORDER BY TR_PRIORIDAD
+            ORDER BY TR_PRIORIDAD) b4
             ) SELECT DISTINCT top " + cantidad + @" * FROM siguientestraspasos WITH(NOLOCK) ORDER BY orden,TR_PRIORIDAD ";
 
             }
