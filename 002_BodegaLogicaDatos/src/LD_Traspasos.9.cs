@@ -46,7 +46,7 @@ namespace Bodega.LogicaDatos
 
                 //agregados validaciones de total articulos en peso y cantidad de items que se desea recuperar
                 sql = "WITH siguientestraspasos AS ( "
-                    + "select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, hd.loc_orden_picking as orden,TR_PRIORIDAD  ,sum(td.trd_cand) as CantidadItems,count(td.PR_COD) as numItems"
+                    + "SELECT * FROM (select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, hd.loc_orden_picking as orden,TR_PRIORIDAD  ,sum(td.trd_cand) as CantidadItems,count(td.PR_COD) as numItems"
                     + "\tFROM dbo.TRASPASOCAB tc WITH(NOLOCK) "
                     + "INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) ON tc.TR_FOL = td.TR_FOL AND tc.TR_TIPOMOV = td.TR_TIPOMOV "
                     + "INNER JOIN dbo.UBICACION ub WITH(NOLOCK) ON td.ub_id=ub.ub_id AND td.pr_cod = ub.pr_cod "
@@ -62,9 +62,9 @@ namespace Bodega.LogicaDatos
                     + "AND dbo.LG_entrega_transporte(hd.id) = 1 "//validar que si se entrega a tiempo
                     + "group by tc.TR_FOL,td.TR_TIPOMOV,hd.hora_picking,hd.hora_transporte,TR_PRIORIDAD,hd.loc_orden_picking " //agrupando por cada grupo
                     + " having sum(td.trd_cand)<=" + nArticulos + " and count(td.PR_COD)<=" + nItems
-                    + "ORDER BY hd.loc_orden_picking " //lo ordeno por el atributo ORDEN
+                    + " ORDER BY hd.loc_orden_picking) t1 " //lo ordeno por el atributo ORDEN
                     + " UNION "
-                    + "select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, isnull(dbo.FN_PL_ObtenerPrioridadPicking(hd.id),99999) as orden, TR_PRIORIDAD ,sum(td.trd_cand) as CantidadItems,count(td.PR_COD) as numItems "
+                    + "SELECT * FROM (select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, isnull(dbo.FN_PL_ObtenerPrioridadPicking(hd.id),99999) as orden, TR_PRIORIDAD ,sum(td.trd_cand) as CantidadItems,count(td.PR_COD) as numItems "
                     + " FROM dbo.TRASPASOCAB tc WITH(NOLOCK) INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) ON tc.TR_FOL = td.TR_FOL AND tc.TR_TIPOMOV = td.TR_TIPOMOV INNER JOIN dbo.UBICACION ub WITH(NOLOCK) ON td.ub_id=ub.ub_id AND td.pr_cod = ub.pr_cod LEFT JOIN dbo.tbl_localidad hd WITH(NOLOCK) on tc.tr_idlocalidad = hd.id WHERE tc.TR_ESTADO = 'A' AND tc.TR_ESTCONF = 'N' "
                     + " and TR_TIPOORG in ('PP') "//el PP que sea pirmero
                     + "AND tc.TR_FECEM>= GETDATE()-15 "//validando para se utilizen solo los pedidos y que se creen solo 15 dias 
@@ -74,24 +74,24 @@ namespace Bodega.LogicaDatos
                     +") "//parte de la hora para que se siga reciviendo ordenes anteriores 
                     +"AND dbo.LG_entrega_transporte(hd.id) = 1 "//validar que si se entrega a tiempo
                     + "group by tc.TR_FOL,td.TR_TIPOMOV,hd.hora_picking,hd.hora_transporte,hd.id,TR_PRIORIDAD "
-                    + " having sum(td.trd_cand)<=" + nArticulos + " and count(td.PR_COD)<=" + nItems + "ORDER BY orden " //lo ordeno por el atributo ORDEN
+                    + " having sum(td.trd_cand)<=" + nArticulos + " and count(td.PR_COD)<=" + nItems + " ORDER BY orden) t2 " //lo ordeno por el atributo ORDEN
                     + " UNION "
-                    + "select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, isnull(dbo.FN_PL_ObtenerPrioridadPicking(hd.id),99999) as orden, TR_PRIORIDAD ,sum(td.trd_cand) as CantidadItems,count(td.PR_COD) as numItems " 
+                    + "SELECT * FROM (select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, isnull(dbo.FN_PL_ObtenerPrioridadPicking(hd.id),99999) as orden, TR_PRIORIDAD ,sum(td.trd_cand) as CantidadItems,count(td.PR_COD) as numItems " 
                     + " FROM dbo.TRASPASOCAB tc WITH(NOLOCK) INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) ON tc.TR_FOL = td.TR_FOL AND tc.TR_TIPOMOV = td.TR_TIPOMOV INNER JOIN dbo.UBICACION ub WITH(NOLOCK) ON td.ub_id=ub.ub_id AND td.pr_cod = ub.pr_cod LEFT JOIN dbo.tbl_localidad hd WITH(NOLOCK) on tc.tr_idlocalidad = hd.id WHERE tc.TR_ESTADO = 'A' AND tc.TR_ESTCONF = 'N' "
                     + " and TR_TIPOORG in ('PP') "//el PP que sea pirmero
                     + "AND tc.TR_FECEM>= GETDATE()-15 "//validando para se utilizen solo los pedidos y que se creen solo 15 dias 
                     + " and tc.TR_TIPOMOV not in (select parm_tipo_movimiento from [dbo].[PL_PAR_AmbienteEmpresa] as p with(nolock)where p.parm_movimiento='TRASPASOS' and parm_estado='A'AND parm_tipo_origen='PF')" 
                     + "AND dbo.LG_entrega_transporte(hd.id) = 0 "//validar que si o se entrega a tiempo
                     + "group by tc.TR_FOL,td.TR_TIPOMOV,hd.hora_picking,hd.hora_transporte,hd.id,TR_PRIORIDAD "
-                    + " having sum(td.trd_cand)<=" + nArticulos + " and count(td.PR_COD)<=" + nItems + "ORDER BY orden " //lo ordeno por el atributo ORDEN
+                    + " having sum(td.trd_cand)<=" + nArticulos + " and count(td.PR_COD)<=" + nItems + " ORDER BY orden) t3 " //lo ordeno por el atributo ORDEN
                     + "UNION "
-                    + "select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, 0 as orden,TR_PRIORIDAD  ,sum(td.trd_cand) as CantidadItems,count(td.PR_COD) as numItems "
+                    + "SELECT * FROM (select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, 0 as orden,TR_PRIORIDAD  ,sum(td.trd_cand) as CantidadItems,count(td.PR_COD) as numItems "
                     + "FROM dbo.TRASPASOCAB tc WITH(NOLOCK) INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) ON tc.TR_FOL = td.TR_FOL AND tc.TR_TIPOMOV = td.TR_TIPOMOV INNER JOIN dbo.UBICACION ub WITH(NOLOCK) ON td.ub_id=ub.ub_id AND td.pr_cod = ub.pr_cod LEFT JOIN dbo.tbl_localidad hd WITH(NOLOCK) on tc.tr_idlocalidad = hd.id WHERE tc.TR_ESTADO = 'A' AND tc.TR_ESTCONF = 'N' "
                     + "and TR_TIPOORG  in ('PP') "//el PP que sea pirmero
                     + "AND tc.TR_FECEM>= GETDATE()-15 "//validando para se utilizen solo los pedidos y que se creen solo 15 dias 
                     + " and tc.TR_TIPOMOV not in (select parm_tipo_movimiento from [dbo].[PL_PAR_AmbienteEmpresa] as p with(nolock)where p.parm_movimiento='TRASPASOS' and parm_estado='A'AND parm_tipo_origen='PF')" + "AND TR_PRIORIDAD IN (0,1) "
                     + "group by tc.TR_FOL,td.TR_TIPOMOV,hd.hora_picking,hd.hora_transporte,TR_PRIORIDAD " //agrupando por cada grupo
-                    + " having sum(td.trd_cand)<=" + nArticulos + " and count(td.PR_COD)<=" + nItems + "ORDER BY TR_PRIORIDAD "
+                    + " having sum(td.trd_cand)<=" + nArticulos + " and count(td.PR_COD)<=" + nItems + " ORDER BY TR_PRIORIDAD) t4 "
                     + ") "
                     + "SELECT DISTINCT top " + numeropedidos + " * FROM siguientestraspasos WITH(NOLOCK) ORDER BY orden";
             }
