@@ -30,7 +30,7 @@ namespace Bodega.LogicaDatos
             string comandoCadena = " declare @lotes table( " +
                                   "    tce_pedido nvarchar(10), " +
                                   "    codigo nvarchar(10), " +
-                                  "    lotes nvarchar(100) " +
+                                  "    lotes nvarchar(max) " +
                                   "    ) " +
 
                                   "insert into @lotes " +
@@ -221,7 +221,7 @@ namespace Bodega.LogicaDatos
                                     ", art.pr_nombre as nombrearticulo\r\n" +
                                     ", isnull(a.tce_cantidad,td.trd_canf) as cantidadfacturada\r\n" +
                                     ", trd_canff as fraccion\r\n" +
-                                    ", pvf,pvp, trd_canf * pvp as Total\r\n" +
+                                    ", pvf,pvp, isnull(a.tce_cantidad,td.trd_canf) * pvp as Total\r\n" +
                                     ", td.trd_ume\r\n" +
                                     ",  isnull(a.tce_lote,(td.TRD_LOTE))lote_bap \r\n" +
                                     "--isnull(dbo.[FN_PL_Lote](art.PR_COD,tc.tr_fecem),'0')) \r\n" +
