@@ -91,13 +91,13 @@ namespace Bodega.LogicaDatos
             string where = "";
 
             if (!codigo.Equals("") || !nombre.Equals("")) {
-                where = " azt_oficina = '" + EscaparTexto(codigo) + "' OR AZT_NOMBRE LIKE '%" + EscaparTexto(nombre) + "%' ";
+                where = (codigo.Equals("") ? " 1=0" : " azt_oficina = '" + EscaparTexto(codigo) + "'") + (nombre.Equals("") ? " OR 1=0 " : " OR AZT_NOMBRE LIKE '%" + EscaparTexto(nombre) + "%' ");
             }
             
 
                 if (!zona.Equals("")  && !where.Equals(""))
                 {
-                    where = where + " and  AZT_ZONA = '" + EscaparTexto(zona) + "' ";
+                    where = " (" + where + ") and  AZT_ZONA = '" + EscaparTexto(zona) + "' ";
                 }else if (!zona.Equals(""))
                 {
                     where = " AZT_ZONA = '" + EscaparTexto(zona) + "' " ;
@@ -126,13 +126,13 @@ namespace Bodega.LogicaDatos
 
             if (!codigo.Equals("") || !nombre.Equals(""))
             {
-                where = " c.COD_CLI LIKE '" + EscaparTexto(codigo) + "%' OR CLI_NOMBFAN LIKE '%" + EscaparTexto(nombre) + "%' OR CLI_RAZON LIKE '%" + EscaparTexto(nombre) + "%'  ";
+                where = (codigo.Equals("") ? " 1=0" : " c.COD_CLI LIKE '" + EscaparTexto(codigo) + "%'") + (nombre.Equals("") ? " OR 1=0 " : " OR CLI_NOMBFAN LIKE '%" + EscaparTexto(nombre) + "%' OR CLI_RAZON LIKE '%" + EscaparTexto(nombre) + "%'  ");
             }
 
 
             if (!zona.Equals("") && !where.Equals(""))
             {
-                where = where + " and  ID_ZONA = '" + EscaparTexto(zona) + "' ";
+                where = " (" + where + ") and  ID_ZONA = '" + EscaparTexto(zona) + "' ";
             }
             else if (!zona.Equals(""))
             {
