@@ -61,7 +61,12 @@ namespace Bodega.LogicaDatos
                         dttabla.Columns.Add("rowstate", typeof(String));
                         // Obtener los datos del estado de las filas
 
-                        foreach (DataRow row in dttabla.Rows) row["rowstate"] = row.RowState;
+                        foreach (DataRow row in dttabla.Rows)
+                        {
+                            DataRowState estado = row.RowState;
+                            if (estado == DataRowState.Deleted) row.RejectChanges();
+                            row["rowstate"] = estado;
+                        }
 
 
                         // devuelve solo las filas que han cambiado
@@ -69,6 +74,9 @@ namespace Bodega.LogicaDatos
                         dttabla.AcceptChanges();
 
                         DataTable dtDatos_ = dttabla.DefaultView.ToTable();
+
+                        foreach (DataRow row in dttabla.Select("rowstate = '" + DataRowState.Deleted.ToString() + "'")) row.Delete();
+                        dttabla.AcceptChanges();
 
                         if (dtDatos_.Rows.Count > 0)
                         {
@@ -95,7 +103,8 @@ namespace Bodega.LogicaDatos
                             else
                                 return new object[] { "Las tablas no tienen claves primarias [" + dttabla.TableName + "]..." };
 
-                            datoset = datoset.Substring(0, datoset.Length - 1);
+                            if (!datoset.Equals(""))
+                                datoset = datoset.Substring(0, datoset.Length - 1);
                             datosP_Procedure = datosP_Procedure.Substring(0, datosP_Procedure.Length - 1);
 
                             datosP_Procedure = dttabla.TableName + "-[TABLA]-" + datosP_Procedure + "-[WHERE]-" + datowhere + "-[SET]-" + datoset;

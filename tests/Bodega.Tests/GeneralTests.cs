@@ -67,6 +67,16 @@ namespace Bodega.Tests
             var estructura = art.obtenerEstructuraTabla("CONTADORES");
             Assert.Equal("CONTADORES", estructura.TableName);
             Assert.Equal(3, estructura.Columns.Count);
+            // A row deleted from the dataset is deleted from the table.
+            var borrar = Contadores();
+            borrar.Rows.Add("ORDEN_CONSUMO", "OC", 3);
+            borrar.AcceptChanges();
+            borrar.Rows[0].Delete();
+            ds = new DataSet();
+            ds.Tables.Add(borrar);
+            listas = ln_procesos.TablasProcedure_List(ds);
+            Assert.Equal("OK", gen.modificar_procedimiento((List<string>)listas[0], (List<string>)listas[1]));
+            Assert.Empty(gen.getContador("ORDEN_CONSUMO", "OC").Rows);
         }
 
         [Fact]
