@@ -168,7 +168,7 @@ namespace EasySoft.LogicaDatos
         /// <summary>
         /// LG_modificarTabla @xml, @tabla: applies the rows of the XML (DocumentElement/row, each with its rowstate)
         /// to the table the descriptor "Name-[TABLA]-col type ,...-[WHERE]-@tblorg.K = @tbltmp.K and ...-[SET]-C= @tbltmp.C,..."
-        /// names: Added rows are inserted, Modified rows updated. Answers 'OK', or the error text.
+        /// names: Added rows are inserted, Modified rows updated, Deleted rows deleted. Answers 'OK', or the error text.
         /// </summary>
         private static DataTable ModificarTabla(ADGenerico ad, List<object> args, List<IDataParameter> parametros)
         {
@@ -210,6 +210,8 @@ namespace EasySoft.LogicaDatos
                                      string.Join(",", orden.Select((c, i) => "@p" + i)) + ")", datos);
                     else if (estado.Equals("Modified", StringComparison.OrdinalIgnoreCase) && asignar.Trim() != "")
                         ad.Consultar("UPDATE " + destino + " SET " + numerar(asignar) + " WHERE " + numerar(donde), datos);
+                    else if (estado.Equals("Deleted", StringComparison.OrdinalIgnoreCase))
+                        ad.Consultar("DELETE FROM " + destino + " WHERE " + numerar(donde), datos);
                 }
                 return Escalar("resultado", "OK");
             }

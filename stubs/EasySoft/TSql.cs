@@ -231,16 +231,24 @@ namespace EasySoft.LogicaDatos
             return p;
         }
 
-        /// <summary>Drops WITH(NOLOCK) and (NOLOCK), also glued to a name, and COLLATE x.</summary>
+        /// <summary>Drops WITH(NOLOCK) and (NOLOCK), also glued to a name, or a list such as WITH(UPDLOCK, HOLDLOCK),
+        /// the (MAX) of a type such as nvarchar(max), and COLLATE x.</summary>
         private static List<Tok> QuitarSugerencias(List<Tok> toks)
         {
             string[] sugerencias = { "NOLOCK", "ROWLOCK", "UPDLOCK", "HOLDLOCK", "READPAST", "READUNCOMMITTED" };
             for (int i = 0; i < toks.Count; i++)
             {
                 int inicio = toks[i].Es("WITH") && i + 1 < toks.Count && toks[i + 1].EsSimbolo("(") ? i + 1 : i;
-                if (toks[inicio].EsSimbolo("(") && inicio + 2 < toks.Count && sugerencias.Any(s => toks[inicio + 1].Es(s)) && toks[inicio + 2].EsSimbolo(")"))
+                int fin = inicio + 1;
+                while (fin + 2 < toks.Count && sugerencias.Any(s => toks[fin].Es(s)) && toks[fin + 1].EsSimbolo(",")) fin += 2;
+                if (toks[inicio].EsSimbolo("(") && fin + 1 < toks.Count && sugerencias.Any(s => toks[fin].Es(s)) && toks[fin + 1].EsSimbolo(")"))
                 {
-                    toks.RemoveRange(i, inicio + 3 - i);
+                    toks.RemoveRange(i, fin + 2 - i);
+                    i--;
+                }
+                else if (i > 0 && toks[i].EsSimbolo("(") && i + 2 < toks.Count && toks[i + 1].Es("MAX") && toks[i + 2].EsSimbolo(")") && toks[i - 1].Texto.ToLowerInvariant().Contains("var"))
+                {
+                    toks.RemoveRange(i, 3);
                     i--;
                 }
                 else if (toks[i].Es("COLLATE") && i + 1 < toks.Count)
@@ -668,9 +676,10 @@ namespace EasySoft.LogicaDatos
         }
 
         /// <summary>
-        /// TOP n (or TOP (expr)) becomes LIMIT at the end of the same SELECT. A UNION branch with its own TOP or
-        /// ORDER BY is wrapped as SELECT * FROM (branch), since SQLite orders and limits only a whole compound; the
-        /// ORDER BY of the last branch, when it has no TOP, stays for the whole compound as in T-SQL.
+        /// TOP n (or TOP (expr)) becomes LIMIT at the end of the same SELECT. A UNION branch with its own TOP is
+        /// wrapped as SELECT * FROM (branch), since SQLite orders and limits only a whole compound; the ORDER BY of
+        /// the last branch, when it has no TOP, stays for the whole compound as in T-SQL. An ORDER BY in a branch
+        /// before UNION is refused, as SQL Server refuses it.
         /// </summary>
         private static void Top(List<Tok> toks)
         {
@@ -699,6 +708,7 @@ namespace EasySoft.LogicaDatos
                 }
                 bool rama = (k < toks.Count && !toks[k].EsSimbolo(")")) || (i > 0 && (toks[i - 1].Es("UNION") || toks[i - 1].Es("ALL") || toks[i - 1].Es("EXCEPT")));
                 bool ultima = k >= toks.Count || toks[k].EsSimbolo(")");   // the ORDER BY of a last branch without TOP orders the whole compound
+                if (ordenado && !ultima) throw new InvalidOperationException("Incorrect syntax near the keyword 'UNION'.");   // as SQL Server: only the last branch orders
                 if (limite == null && (!(rama && ordenado) || ultima)) continue;
                 var cola = new List<Tok>();
                 if (limite != null) { cola.Add(Palabra("LIMIT")); cola.AddRange(limite); }
