@@ -28,7 +28,7 @@ namespace Bodega.LogicaDatos
 
 
                 sqlServer = @"WITH siguientestraspasos AS "
-         + @"( select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,"
+         + @"( select * from (select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,"
          + @"hd.hora_transporte as HORADESPACHO, isnull(hd.loc_orden_picking,99999) as orden,TR_PRIORIDAD "
          + @"  ,sum(td.trd_cand) as CantidadItems,count(td.PR_COD) as numItems	"
          + @"FROM dbo.TRASPASOCAB tc WITH(NOLOCK) INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) "
@@ -52,9 +52,9 @@ namespace Bodega.LogicaDatos
          @"AND parm_tipo_origen='PF') " +
          @"AND dbo.LG_entrega_transporte(hd.id) = 1 " +
          @"group by tc.TR_FOL,td.TR_TIPOMOV,hd.hora_picking,hd.hora_transporte,TR_PRIORIDAD,hd.loc_orden_picking " +
-         @"having sum(td.trd_cand)>" + nArticulos + " and count(td.PR_COD)> " + nItems + @"ORDER BY hd.loc_orden_picking
+         @"having sum(td.trd_cand)>" + nArticulos + " and count(td.PR_COD)> " + nItems + @"ORDER BY hd.loc_orden_picking) t1
          UNION		
-select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO,  isnull(dbo.FN_PL_ObtenerPrioridadPicking(hd.id),99999) as orden, TR_PRIORIDAD "
+select * from (select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO,  isnull(dbo.FN_PL_ObtenerPrioridadPicking(hd.id),99999) as orden, TR_PRIORIDAD "
         + @",sum(td.trd_cand) as CantidadItems,count(td.PR_COD) as numItems "
         + @" FROM dbo.TRASPASOCAB tc WITH(NOLOCK) INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) ON tc.TR_FOL = td.TR_FOL AND tc.TR_TIPOMOV = td.TR_TIPOMOV "
         + @"INNER JOIN dbo.UBICACION ub WITH(NOLOCK) ON td.ub_id=ub.ub_id AND td.pr_cod = ub.pr_cod "
@@ -75,9 +75,9 @@ select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking
 + @"ELSE CONVERT(VARCHAR,datepart(minute,GETDATE())) END "
 + @" )  AND dbo.LG_entrega_transporte(hd.id) = 1 "
 + @"group by tc.TR_FOL,td.TR_TIPOMOV,hd.hora_picking,hd.hora_transporte,hd.id,TR_PRIORIDAD "
-+ @"having sum(td.trd_cand)>" + nArticulos + " and count(td.PR_COD)>" + nItems + @"ORDER BY Orden
++ @"having sum(td.trd_cand)>" + nArticulos + " and count(td.PR_COD)>" + nItems + @"ORDER BY Orden) t2
 		UNION
-		select  top " + numeropedidos + @" tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, 
+		select * from (select  top " + numeropedidos + @" tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, 
 		isnull(dbo.FN_PL_ObtenerPrioridadPicking(hd.id)*4,99999) as orden, TR_PRIORIDAD 
 		,sum(td.trd_cand) as CantidadItems,count(td.PR_COD) as numItems "
 + @"FROM dbo.TRASPASOCAB tc WITH(NOLOCK) INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) ON tc.TR_FOL = td.TR_FOL AND tc.TR_TIPOMOV = td.TR_TIPOMOV "
@@ -92,9 +92,9 @@ select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking
          @"AND parm_tipo_origen='PF') " +
         @"AND dbo.LG_entrega_transporte(hd.id) = 0 "
 + @"group by tc.TR_FOL,td.TR_TIPOMOV,hd.hora_picking,hd.hora_transporte,hd.id,TR_PRIORIDAD "
-+ @"having sum(td.trd_cand)>" + nArticulos + " and count(td.PR_COD)>" + nItems + @"ORDER BY orden
++ @"having sum(td.trd_cand)>" + nArticulos + " and count(td.PR_COD)>" + nItems + @"ORDER BY orden) t3
 		UNION
-		select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, "
+		select * from (select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, "
 + @"0 as orden,dbo.FN_PL_ObtenerPrioridadPicking(hd.id) TR_PRIORIDAD "
 + @",sum(td.trd_cand) as CantidadItems,count(td.PR_COD) as numItems "
 + @"FROM dbo.TRASPASOCAB tc WITH(NOLOCK) INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) ON tc.TR_FOL = td.TR_FOL AND tc.TR_TIPOMOV = td.TR_TIPOMOV "
@@ -109,7 +109,7 @@ select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking
          @"AND parm_tipo_origen='PF') " +
          @"AND TR_PRIORIDAD IN (0,1) "
          + @"group by tc.TR_FOL,td.TR_TIPOMOV,hd.hora_picking,hd.id,hd.hora_transporte,TR_PRIORIDAD "+
-"having sum(td.trd_cand)>" + nArticulos + " and count(td.PR_COD)>" + nItems + "ORDER BY TR_PRIORIDAD ) "+
+"having sum(td.trd_cand)>" + nArticulos + " and count(td.PR_COD)>" + nItems + "ORDER BY TR_PRIORIDAD) t4 ) "+
 "SELECT DISTINCT top " + numeropedidos + " * FROM siguientestraspasos WITH(NOLOCK) ORDER BY orden,TR_PRIORIDAD";
             }
             else
@@ -145,7 +145,7 @@ select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking
 
 
                 sqlServer = @"WITH siguientestraspasos AS "
-         + @"( select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,"
+         + @"( select * from (select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,"
          + @"hd.hora_transporte as HORADESPACHO, isnull(hd.loc_orden_picking,99999) as orden,TR_PRIORIDAD "
          + @"  ,sum(td.trd_cand) as CantidadItems,count(td.PR_COD) as numItems	"
          + @"FROM dbo.TRASPASOCAB tc WITH(NOLOCK) INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) "
@@ -167,9 +167,9 @@ select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking
          @"AND parm_tipo_origen='PF') " +
          @"AND dbo.LG_entrega_transporte(hd.id) = 1 " +
          @"group by tc.TR_FOL,td.TR_TIPOMOV,hd.hora_picking,hd.hora_transporte,TR_PRIORIDAD,hd.loc_orden_picking " +
-         @"having sum(td.trd_cand)>" + nArticulos + " and count(td.PR_COD)> " + nItems + @"ORDER BY hd.loc_orden_picking
+         @"having sum(td.trd_cand)>" + nArticulos + " and count(td.PR_COD)> " + nItems + @"ORDER BY hd.loc_orden_picking) t1
          UNION		
-select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO,  isnull(dbo.FN_PL_ObtenerPrioridadPicking(hd.id),99999) as orden, TR_PRIORIDAD "
+select * from (select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO,  isnull(dbo.FN_PL_ObtenerPrioridadPicking(hd.id),99999) as orden, TR_PRIORIDAD "
         + @",sum(td.trd_cand) as CantidadItems,count(td.PR_COD) as numItems "
         + @" FROM dbo.TRASPASOCAB tc WITH(NOLOCK) INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) ON tc.TR_FOL = td.TR_FOL AND tc.TR_TIPOMOV = td.TR_TIPOMOV "
         + @"INNER JOIN dbo.UBICACION ub WITH(NOLOCK) ON td.ub_id=ub.ub_id AND td.pr_cod = ub.pr_cod "
@@ -189,9 +189,9 @@ select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking
 + @"ELSE CONVERT(VARCHAR,datepart(minute,GETDATE())) END "
 + @" )  AND dbo.LG_entrega_transporte(hd.id) = 1 "
 + @"group by tc.TR_FOL,td.TR_TIPOMOV,hd.hora_picking,hd.hora_transporte,hd.id,TR_PRIORIDAD "
-+ @"having sum(td.trd_cand)>" + nArticulos + " and count(td.PR_COD)>" + nItems + @"ORDER BY Orden
++ @"having sum(td.trd_cand)>" + nArticulos + " and count(td.PR_COD)>" + nItems + @"ORDER BY Orden) t2
 		UNION
-		select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, "
+		select * from (select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, "
 + @"isnull(dbo.FN_PL_ObtenerPrioridadPicking(hd.id)*4,99999) as orden, TR_PRIORIDAD "
 		+",sum(td.trd_cand) as CantidadItems,count(td.PR_COD) as numItems  "
 + @"FROM dbo.TRASPASOCAB tc WITH(NOLOCK) INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) ON tc.TR_FOL = td.TR_FOL AND tc.TR_TIPOMOV = td.TR_TIPOMOV "
@@ -205,9 +205,9 @@ select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking
          @"AND parm_tipo_origen='PF') " +
         @"AND dbo.LG_entrega_transporte(hd.id) = 0 "
 + @"group by tc.TR_FOL,td.TR_TIPOMOV,hd.hora_picking,hd.hora_transporte,hd.id,TR_PRIORIDAD "
-+ @"having sum(td.trd_cand)>" + nArticulos + " and count(td.PR_COD)>" + nItems + @"ORDER BY orden
++ @"having sum(td.trd_cand)>" + nArticulos + " and count(td.PR_COD)>" + nItems + @"ORDER BY orden) t3
 		UNION
-		select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, "
+		select * from (select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, "
 + @"0 as orden,dbo.FN_PL_ObtenerPrioridadPicking(hd.id) TR_PRIORIDAD "
 + @",sum(td.trd_cand) as CantidadItems,count(td.PR_COD) as numItems "
 + @"FROM dbo.TRASPASOCAB tc WITH(NOLOCK) INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) ON tc.TR_FOL = td.TR_FOL AND tc.TR_TIPOMOV = td.TR_TIPOMOV "
@@ -221,7 +221,7 @@ select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking
          @"AND parm_tipo_origen='PF') " +
          @"AND TR_PRIORIDAD IN (0,1) "
          + @"group by tc.TR_FOL,td.TR_TIPOMOV,hd.hora_picking,hd.hora_transporte,hd.id,TR_PRIORIDAD " +
-"having sum(td.trd_cand)>" + nArticulos + " and count(td.PR_COD)>" + nItems + "ORDER BY TR_PRIORIDAD ) " +
+"having sum(td.trd_cand)>" + nArticulos + " and count(td.PR_COD)>" + nItems + "ORDER BY TR_PRIORIDAD) t4 ) " +
 "SELECT DISTINCT top " + numeropedidos + " * FROM siguientestraspasos WITH(NOLOCK) ORDER BY orden,TR_PRIORIDAD";
             }
             else
@@ -256,7 +256,7 @@ select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking
 
 
                 sqlServer = @"WITH siguientestraspasos AS "
-         + @"( select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,"
+         + @"( select * from (select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,"
          + @"hd.hora_transporte as HORADESPACHO, hd.loc_orden_picking as orden,TR_PRIORIDAD "
          + @"  ,sum(td.trd_cand) as CantidadItems,count(td.PR_COD) as numItems	"
          + @"FROM dbo.TRASPASOCAB tc WITH(NOLOCK) INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) "
@@ -279,9 +279,9 @@ select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking
          @"AND parm_tipo_origen='PF') " +
          @"AND dbo.LG_entrega_transporte(hd.id) = 1 " +
          @"group by tc.TR_FOL,td.TR_TIPOMOV,hd.hora_picking,hd.hora_transporte,TR_PRIORIDAD,hd.loc_orden_picking " +
-         @" having sum(td.trd_cand)<=" + nArticulos + " and count(td.PR_COD)<=" + nItems + @"ORDER BY hd.loc_orden_picking 
+         @" having sum(td.trd_cand)<=" + nArticulos + " and count(td.PR_COD)<=" + nItems + @"ORDER BY hd.loc_orden_picking) t1 
          UNION		
-select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, "
+select * from (select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, "
 + @"  isnull(dbo.FN_PL_ObtenerPrioridadPicking(hd.id),99999) as orden, TR_PRIORIDAD "
 + @",sum(td.trd_cand) as CantidadItems,count(td.PR_COD) as numItems "
 + @" FROM dbo.TRASPASOCAB tc WITH(NOLOCK) INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) ON tc.TR_FOL = td.TR_FOL AND tc.TR_TIPOMOV = td.TR_TIPOMOV "
@@ -302,9 +302,9 @@ select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking
 + @"ELSE CONVERT(VARCHAR,datepart(minute,GETDATE())) END "
 + @" ) and dbo.LG_entrega_transporte(hd.id) = 1 "
 + @"group by tc.TR_FOL,td.TR_TIPOMOV,hd.hora_picking,hd.hora_transporte,hd.id,TR_PRIORIDAD "
-+ @" having sum(td.trd_cand)<=" + nArticulos + " and count(td.PR_COD)<=" + nItems + @"ORDER BY orden
++ @" having sum(td.trd_cand)<=" + nArticulos + " and count(td.PR_COD)<=" + nItems + @"ORDER BY orden) t2
 		UNION
-		select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, "
+		select * from (select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, "
 + @"  isnull(dbo.FN_PL_ObtenerPrioridadPicking(hd.id),99999) as orden, TR_PRIORIDAD "
 + @",sum(td.trd_cand) as CantidadItems,count(td.PR_COD) as numItems "
 + @"FROM dbo.TRASPASOCAB tc WITH(NOLOCK) INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) ON tc.TR_FOL = td.TR_FOL AND tc.TR_TIPOMOV = td.TR_TIPOMOV "
@@ -318,9 +318,9 @@ select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking
          @"AND parm_tipo_origen='PF') " +
         @"AND dbo.LG_entrega_transporte(hd.id) = 0 "
 + @"group by tc.TR_FOL,td.TR_TIPOMOV,hd.hora_picking,hd.hora_transporte,hd.id,TR_PRIORIDAD "
-+ @" having sum(td.trd_cand)<=" + nArticulos + " and count(td.PR_COD)<=" + nItems + @"ORDER BY orden
++ @" having sum(td.trd_cand)<=" + nArticulos + " and count(td.PR_COD)<=" + nItems + @"ORDER BY orden) t3
 		UNION
-		select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, "
+		select * from (select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO, "
 + @"0 as orden,TR_PRIORIDAD "
 + @",sum(td.trd_cand) as CantidadItems,count(td.PR_COD) as numItems "
 + @"FROM dbo.TRASPASOCAB tc WITH(NOLOCK) INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) ON tc.TR_FOL = td.TR_FOL AND tc.TR_TIPOMOV = td.TR_TIPOMOV "
@@ -334,7 +334,7 @@ select  top " + numeropedidos + " tc.TR_FOL,td.TR_TIPOMOV,ISNULL(hd.hora_picking
          @"AND parm_tipo_origen='PF') " +
          @"AND TR_PRIORIDAD IN (0,1) "
          + @"group by tc.TR_FOL,td.TR_TIPOMOV,hd.hora_picking,hd.hora_transporte,TR_PRIORIDAD " +
-"having sum(td.trd_cand)<=" + nArticulos + " and count(td.PR_COD)<=" + nItems + "ORDER BY TR_PRIORIDAD ) " +
+"having sum(td.trd_cand)<=" + nArticulos + " and count(td.PR_COD)<=" + nItems + "ORDER BY TR_PRIORIDAD) t4 ) " +
 "SELECT DISTINCT top " + numeropedidos + " * FROM siguientestraspasos WITH(NOLOCK) ORDER BY orden";
             }
             else
