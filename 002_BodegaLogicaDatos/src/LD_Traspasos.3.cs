@@ -153,7 +153,7 @@ namespace Bodega.LogicaDatos
                 // and its fixed 10000 in CantidadItems. That sorts these rows first unless a real
                 // sum is higher. All branches keep only the last 15 days.
                 query = @"WITH siguientestraspasos AS ( 
-                                               select  top "+ numeropedidos + @" tc.TR_FOL,td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO,
+                                               select * from (select  top "+ numeropedidos + @" tc.TR_FOL,td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,hd.hora_transporte as HORADESPACHO,
                                                isnull(hd.loc_orden_picking, 99999) as orden,TR_PRIORIDAD  ,sum(td.trd_cand) as CantidadItems,count(td.PR_COD) as numItems 
 
                                                FROM dbo.TRASPASOCAB tc WITH(NOLOCK)
@@ -178,10 +178,10 @@ namespace Bodega.LogicaDatos
                                                group by tc.TR_FOL, td.TR_TIPOMOV, hd.hora_picking, hd.hora_transporte, TR_PRIORIDAD, hd.loc_orden_picking
                                                having sum(td.trd_cand)>"+ nArticulos + " and count(td.PR_COD)>"+nItems+ @"
                                                
-                                               ORDER BY CantidadItems desc 
+                                               ORDER BY CantidadItems desc) t1 
                                                UNION 
 
-                                                select  top "+ numeropedidos + @" tc.TR_FOL, td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO, hd.hora_transporte as HORADESPACHO, isnull(dbo.FN_PL_ObtenerPrioridadPicking(hd.id),99999)
+                                                select * from (select  top "+ numeropedidos + @" tc.TR_FOL, td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO, hd.hora_transporte as HORADESPACHO, isnull(dbo.FN_PL_ObtenerPrioridadPicking(hd.id),99999)
                                                 as orden, TR_PRIORIDAD, sum(td.trd_cand) as CantidadItems, count(td.PR_COD) as numItems 
 
                                                 FROM dbo.TRASPASOCAB tc WITH(NOLOCK)
@@ -204,10 +204,10 @@ namespace Bodega.LogicaDatos
                                                     AND dbo.LG_entrega_transporte(hd.id) = 1
                                                 group by tc.TR_FOL, td.TR_TIPOMOV, hd.hora_picking, hd.hora_transporte, hd.id, TR_PRIORIDAD
                                                 having sum(td.trd_cand)>" + nArticulos + " and count(td.PR_COD)>" + nItems + @"
-                                                ORDER BY CantidadItems desc 
+                                                ORDER BY CantidadItems desc) t2 
                                                UNION 
 
-                                    select  top " + numeropedidos + @" tc.TR_FOL, td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO, hd.hora_transporte as HORADESPACHO, 
+                                    select * from (select  top " + numeropedidos + @" tc.TR_FOL, td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO, hd.hora_transporte as HORADESPACHO, 
                                                 isnull(dbo.FN_PL_ObtenerPrioridadPicking(hd.id)*4,99999) as orden, TR_PRIORIDAD, sum(td.trd_cand) as CantidadItems, count(td.PR_COD) as numItems
                                     FROM dbo.TRASPASOCAB tc WITH(NOLOCK)
                                     INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) ON tc.TR_FOL = td.TR_FOL AND tc.TR_TIPOMOV = td.TR_TIPOMOV
@@ -219,9 +219,9 @@ namespace Bodega.LogicaDatos
                                     AND dbo.LG_entrega_transporte(hd.id) = 0
                                     group by tc.TR_FOL, td.TR_TIPOMOV, hd.hora_picking, hd.hora_transporte, hd.id, TR_PRIORIDAD
                                     having sum(td.trd_cand)>" + nArticulos + " and count(td.PR_COD)>" + nItems + @"
-                                    ORDER BY CantidadItems desc           
+                                    ORDER BY CantidadItems desc) t3           
                                                 UNION
-                                                select  top " + numeropedidos + @" tc.TR_FOL, td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,
+                                                select * from (select  top " + numeropedidos + @" tc.TR_FOL, td.TR_TIPOMOV, ISNULL(hd.hora_picking,'23:59') AS HORAPEDIDO,
                                                 hd.hora_transporte as HORADESPACHO, 0 as orden, sum(td.trd_cand) as TR_PRIORIDAD,10000 as CantidadItems, count(td.PR_COD) as numItems
                           FROM dbo.TRASPASOCAB tc WITH(NOLOCK)
                           INNER JOIN dbo.TRASPASODET td WITH(NOLOCK) ON tc.TR_FOL = td.TR_FOL AND tc.TR_TIPOMOV = td.TR_TIPOMOV
@@ -232,7 +232,7 @@ namespace Bodega.LogicaDatos
                           not in (select parm_tipo_movimiento from[dbo].[PL_PAR_AmbienteEmpresa] as p with(nolock) where p.parm_movimiento='TRASPASOS' and parm_estado='A'AND parm_tipo_origen='PF') 
                           AND TR_PRIORIDAD IN (0,1)
                           group by tc.TR_FOL, td.TR_TIPOMOV, hd.hora_picking, hd.hora_transporte, TR_PRIORIDAD
-                          having sum(td.trd_cand)>" + nArticulos + " and count(td.PR_COD)>" + nItems + @" order BY TR_PRIORIDAD  desc
+                          having sum(td.trd_cand)>" + nArticulos + " and count(td.PR_COD)>" + nItems + @" order BY TR_PRIORIDAD  desc) t4
                                                 )
                                                 SELECT DISTINCT top " + numeropedidos + @" * FROM siguientestraspasos WITH(NOLOCK) ORDER BY CantidadItems desc,TR_PRIORIDAD desc";
             }
