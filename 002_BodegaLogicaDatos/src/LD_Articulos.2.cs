@@ -113,11 +113,10 @@ namespace Bodega.LogicaDatos
                     else
                     {
                         // Other companies are reached through ejecutarSQLWebService, loaded from
-                        // the DLL in rutaPL and called with the company's pes_ip_url. Loading from
-                        // bytes leaves the DLL file unlocked. The method must take two strings and
-                        // return a DataTable, or the cast throws.
-                        byte[] ensamblado = File.ReadAllBytes(rutaPL + "\\Bodega.LogicaNegocios.dll");
-                        Assembly asm = Assembly.Load(ensamblado);
+                        // the DLL in rutaPL, once per process, and called with the company's
+                        // pes_ip_url. Loading from bytes leaves the DLL file unlocked. The method
+                        // must take two strings and return a DataTable, or the cast throws.
+                        Assembly asm = CargarLogicaNegocios(rutaPL);
                         Type tipo2 = asm.GetType("Bodega.LogicaNegocios.LN_EASY");
                         Object instancia = Activator.CreateInstance(tipo2);
                         MethodInfo metodoMostrarTablaEasy = tipo2.GetMethod("ejecutarSQLWebService");
