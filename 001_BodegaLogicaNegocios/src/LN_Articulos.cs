@@ -522,12 +522,12 @@ namespace Bodega.LogicaNegocios
             string query = " SELECT codigo, valor_POS FROM dbo.tbl_articulos AS a WITH(NOLOCK)"+
                             "WHERE a.codigo in(" + codigoArticulo + ")";
                             
-            Bodega.LogicaNegocios.ws_bodega.ws_bodegaSoapClient DONTFUCKINGWORKDAMMIT = new Bodega.LogicaNegocios.ws_bodega.ws_bodegaSoapClient();
+            Bodega.LogicaNegocios.ws_bodega.ws_bodegaSoapClient wsBodega = new Bodega.LogicaNegocios.ws_bodega.ws_bodegaSoapClient();
             
-            DONTFUCKINGWORKDAMMIT.Endpoint.Address = new System.ServiceModel.EndpointAddress("http://" + ipWebService + "/WS_BODEGA/ws_bodega.asmx");
+            wsBodega.Endpoint.Address = new System.ServiceModel.EndpointAddress("http://" + ipWebService + "/WS_BODEGA/ws_bodega.asmx");
             
             DataTable dt = new DataTable("tbl_ValorPos");
-            dt = DONTFUCKINGWORKDAMMIT.EjecutarConsulta(query);
+            dt = wsBodega.EjecutarConsulta(query);
             return dt;
         }
         
@@ -589,10 +589,10 @@ namespace Bodega.LogicaNegocios
             try
             {
                 
-                Bodega.LogicaNegocios.ws_bodega.ws_bodegaSoapClient DONTFUCKINGWORKDAMMIT = new Bodega.LogicaNegocios.ws_bodega.ws_bodegaSoapClient();
+                Bodega.LogicaNegocios.ws_bodega.ws_bodegaSoapClient wsBodega = new Bodega.LogicaNegocios.ws_bodega.ws_bodegaSoapClient();
 
 
-                DONTFUCKINGWORKDAMMIT.Endpoint.Address = new System.ServiceModel.EndpointAddress("http://" + ipWebService + "/WS_BODEGA/ws_bodega.asmx");
+                wsBodega.Endpoint.Address = new System.ServiceModel.EndpointAddress("http://" + ipWebService + "/WS_BODEGA/ws_bodega.asmx");
                 //EN EL PL
                 string resultado = objArt.moverKardex_Easy(dtDevolucionesCab, dtDevolucionesDet, dtParametros, dtArticulosValorPos);
                 string tipo_M, tipo_c, textoReferencia, resultado_insercion = "", bodegaorigen = "";
@@ -660,7 +660,7 @@ namespace Bodega.LogicaNegocios
                         ds.Tables.Add(t1.Tables[1].Copy());
                         ds.Tables.Add(t1.Tables[2].Copy());
                         ds.Tables.Add(t1.Tables[3].Copy());
-                        resultado_insercion = DONTFUCKINGWORKDAMMIT.GrabarTablas_Easy(ds);
+                        resultado_insercion = wsBodega.GrabarTablas_Easy(ds);
                         if (resultado_insercion != "OK")
                         {
                             string vtemp = resultado_insercion;
@@ -705,9 +705,9 @@ namespace Bodega.LogicaNegocios
         {
             try
             {
-                Bodega.LogicaNegocios.ws_bodega.ws_bodegaSoapClient DONTFUCKINGWORKDAMMIT = new Bodega.LogicaNegocios.ws_bodega.ws_bodegaSoapClient();
+                Bodega.LogicaNegocios.ws_bodega.ws_bodegaSoapClient wsBodega = new Bodega.LogicaNegocios.ws_bodega.ws_bodegaSoapClient();
 
-                DONTFUCKINGWORKDAMMIT.Endpoint.Address = new System.ServiceModel.EndpointAddress("http://" + ipWebService + "/WS_BODEGA/ws_bodega.asmx");
+                wsBodega.Endpoint.Address = new System.ServiceModel.EndpointAddress("http://" + ipWebService + "/WS_BODEGA/ws_bodega.asmx");
                 //EN EL PL
                 string resultado = objArt.moverKardex_Easy(dtDevolucionesCab, dtDevolucionesDet, dtParametros, dtArticulosValorPos,insertarPicking);
                 string tipo_M, tipo_c, textoReferencia, resultado_insercion = "", bodegaorigen = "";
@@ -775,7 +775,7 @@ namespace Bodega.LogicaNegocios
                         ds.Tables.Add(t1.Tables[1].Copy());
                         ds.Tables.Add(t1.Tables[2].Copy());
                         ds.Tables.Add(t1.Tables[3].Copy());
-                        resultado_insercion = DONTFUCKINGWORKDAMMIT.GrabarTablas_Easy(ds);
+                        resultado_insercion = wsBodega.GrabarTablas_Easy(ds);
                         if (resultado_insercion != "OK")
                         {
                             string vtemp = resultado_insercion;

@@ -514,7 +514,7 @@ namespace Bodega.LogicaDatos
                 tblKardex_cab.Rows.Add(dr_temp);
                 int stock = 0;
                 int abu_saldo = 0;
-                DataRow[] foo; 
+                DataRow[] saldosGuardados; 
                 foreach (DataRow temp in tblproductos.Rows)
                 {
 
@@ -548,10 +548,10 @@ namespace Bodega.LogicaDatos
                         rows1[0]["stock_proveedor"] = Convert.ToInt32(rows1[0]["stock_proveedor"]) + Convert.ToInt32(temp["cantidad"]);
                     }
 
-                    foo = tblLoteUb.Select("codigo = '" + temp["codigo"] + "' and ub_id = " + temp["ub_id_org"]);
+                    saldosGuardados = tblLoteUb.Select("codigo = '" + temp["codigo"] + "' and ub_id = " + temp["ub_id_org"]);
                     // The exit needs a saved kardex balance at the origin. If none exists, or the
                     // new balance goes below zero, the whole move fails.
-                    if (foo.Length != 0)
+                    if (saldosGuardados.Length != 0)
                     {
                         plbodegaSaldoskardex = tblKardex.NewRow();
                         plbodegaSaldoskardex["id_movimiento"] = numTransAbas;
@@ -571,7 +571,7 @@ namespace Bodega.LogicaDatos
                         // The origin balance is the latest one, from this call or else saved,
                         // minus the amount moved: 50 minus 36 gives 14.
                         tranferencia = tblKardex.Select("codigo = '" + temp["codigo"] + "' and ub_id = " + temp["ub_id_org"]).LastOrDefault();
-                        plbodegaSaldoskardex["abu_saldo"] = Convert.ToInt32(tranferencia != null ? tranferencia["abu_saldo"] : foo[0]["abu_saldo"]) - resta;
+                        plbodegaSaldoskardex["abu_saldo"] = Convert.ToInt32(tranferencia != null ? tranferencia["abu_saldo"] : saldosGuardados[0]["abu_saldo"]) - resta;
                         plbodegaSaldoskardex["abu_numero_documento"] = numTransAbas;
                         tblKardex.Rows.Add(plbodegaSaldoskardex);
                         if (Convert.ToInt32(plbodegaSaldoskardex["abu_saldo"]) < 0)
@@ -581,8 +581,8 @@ namespace Bodega.LogicaDatos
                     {
                         throw new Exception("El producto [" + temp["codigo"] + "] se va ha quedar en negativo en la tabla de Kardex...");
                     }
-                    foo = tblLoteUb.Select("codigo = '" + temp["codigo"] + "' and ub_id = " + temp["ub_id_des"]);
-                    if (foo.Length >= 0)
+                    saldosGuardados = tblLoteUb.Select("codigo = '" + temp["codigo"] + "' and ub_id = " + temp["ub_id_des"]);
+                    if (saldosGuardados.Length >= 0)
                     {
                         plbodegaSaldoskardex = tblKardex.NewRow();
                         plbodegaSaldoskardex["id_movimiento"] = numTransAbas + 1;
@@ -602,10 +602,10 @@ namespace Bodega.LogicaDatos
                         if (tranferencia != null) abu_saldo = Convert.ToInt32(tranferencia["abu_saldo"]);
                         // A balance from this call is carried on; otherwise, with no saved balance
                         // at the destination, the entry starts from the amount moved.
-                        if (foo.Length == 0 || tranferencia != null)
+                        if (saldosGuardados.Length == 0 || tranferencia != null)
                             plbodegaSaldoskardex["abu_saldo"] = resta + abu_saldo;
                         else
-                            plbodegaSaldoskardex["abu_saldo"] = Convert.ToInt32(foo[0]["abu_saldo"]) + resta + abu_saldo;
+                            plbodegaSaldoskardex["abu_saldo"] = Convert.ToInt32(saldosGuardados[0]["abu_saldo"]) + resta + abu_saldo;
                         plbodegaSaldoskardex["abu_numero_documento"] = numTransAbas + 1;
                         tblKardex.Rows.Add(plbodegaSaldoskardex);
                         if (Convert.ToInt32(plbodegaSaldoskardex["abu_saldo"]) < 0)
