@@ -1,5 +1,5 @@
 // Stand-in for EasySoft.LogicaDatos.ADEnvioCorreo (outside library EasySoft), written from its
-// caller LD_Articulos.guardarTransferenciaKardex (LD_Articulos.5.cs), which sets servidorcorreos and
+// caller LD_Articulos.guardarTransferenciaKardex (LD_Articulos.Transferencias.cs), which sets servidorcorreos and
 // calls EnviarCorreo(de, para, copia, asunto, cuerpo, adjunto) with "" for copia and adjunto.
 // Sends with System.Net.Mail. When appSettings has "ADEnvioCorreo.CarpetaRecogida", the mail is
 // written as a .eml file to that folder (SpecifiedPickupDirectory) instead of going to the server.

@@ -1,6 +1,6 @@
 // Stand-in for IngresoKardex.Kardex (outside library IngresoKardex), written from its callers
 // LN_Articulos.obtenerTablasKardex / ingresarjardex1 (LN_Articulos.cs) and, through KardexProxy, the
-// twin methods of LD_Articulos.6.cs. The callers fill the header (tbl_maestromovinvent) and detail
+// twin methods of LD_Articulos.KardexTransferencias.cs. The callers fill the header (tbl_maestromovinvent) and detail
 // (tbl_movinvent) tables built here, take movement sequences from SacarSecuenciaMovInvent and ask
 // TablasKardex for the four tables they save in the EASY database, in this order:
 // [0] tbl_maestromovinvent, [1] tbl_movinvent, [2] tbl_articulos, [3] tbl_bodegaproducto

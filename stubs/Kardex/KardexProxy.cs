@@ -1,5 +1,5 @@
 // Stand-in for LogicaNegociosRecepcionProxy.KardexProxy (outside library LogicaNegociosRecepcionProxy),
-// written from its callers LD_Articulos.obtenerTablasKardex / ingresarjardex1 (LD_Articulos.6.cs).
+// written from its callers LD_Articulos.obtenerTablasKardex / ingresarjardex1 (LD_Articulos.KardexTransferencias.cs).
 // The callers use it exactly like IngresoKardex.Kardex (LN_Articulos.cs), except that TablasKardex
 // returns a DataSet, so this proxy hands every call to the Kardex stand-in (same tables, same
 // movement sequences).

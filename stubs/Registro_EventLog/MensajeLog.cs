@@ -1,5 +1,5 @@
 // Stand-in for Registro_EventLog.MensajeLog (outside library Registro_EventLog), written from its
-// callers in LD_EASY, LD_Traspasos.11 and LN_EASY. The real one writes to the Windows event log;
+// callers in LD_EASY, LD_Traspasos.Modificar.cs and LN_EASY. The real one writes to the Windows event log;
 // this one appends one line per entry (timestamp, tipo, origen, mensaje, tab-separated) to a file:
 // appSettings "MensajeLog.Archivo", else Bodega.log in the program's folder. It never throws.
 using System;
