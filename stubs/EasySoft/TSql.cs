@@ -678,7 +678,7 @@ namespace EasySoft.LogicaDatos
         /// <summary>
         /// TOP n (or TOP (expr)) becomes LIMIT at the end of the same SELECT. A UNION branch with its own TOP is
         /// wrapped as SELECT * FROM (branch), since SQLite orders and limits only a whole compound; the ORDER BY of
-        /// the last branch, when it has no TOP, stays for the whole compound as in T-SQL. An ORDER BY in a branch
+        /// the last branch stays outside the wrap, for the whole compound as in T-SQL. An ORDER BY in a branch
         /// before UNION is refused, as SQL Server refuses it.
         /// </summary>
         private static void Top(List<Tok> toks)
@@ -698,14 +698,15 @@ namespace EasySoft.LogicaDatos
                     toks.RemoveRange(j, fin - j + 1);
                 }
                 int nivel = 0, k = i + 1;
-                bool ordenado = false;
+                int orden = -1;
                 for (; k < toks.Count; k++)
                 {
                     if (toks[k].EsSimbolo("(")) nivel++;
                     if (toks[k].EsSimbolo(")") && --nivel < 0) break;
                     if (nivel == 0 && (toks[k].Es("UNION") || toks[k].Es("EXCEPT") || toks[k].Es("INTERSECT"))) break;
-                    if (nivel == 0 && toks[k].Es("ORDER")) ordenado = true;
+                    if (nivel == 0 && toks[k].Es("ORDER")) orden = k;
                 }
+                bool ordenado = orden >= 0;
                 bool rama = (k < toks.Count && !toks[k].EsSimbolo(")")) || (i > 0 && (toks[i - 1].Es("UNION") || toks[i - 1].Es("ALL") || toks[i - 1].Es("EXCEPT")));
                 bool ultima = k >= toks.Count || toks[k].EsSimbolo(")");   // the ORDER BY of a last branch without TOP orders the whole compound
                 if (ordenado && !ultima) throw new InvalidOperationException("Incorrect syntax near the keyword 'UNION'.");   // as SQL Server: only the last branch orders
@@ -715,7 +716,7 @@ namespace EasySoft.LogicaDatos
                 if (rama && (ordenado || limite != null))
                 {
                     cola.Add(new Tok { Tipo = Tipo.Simbolo, Texto = ")" });
-                    toks.InsertRange(k, cola);
+                    toks.InsertRange(ultima && ordenado ? orden : k, cola);   // the last branch's ORDER BY stays outside: it orders the whole compound, not the TOP
                     toks.InsertRange(i, Tokens("SELECT * FROM ("));
                     i += 4;
                 }

@@ -99,8 +99,11 @@ namespace Bodega.Tests
             Assert.Equal("B-07", ln.ObtenerArticulosUbicacionBap("pb.ub_id = 2").Rows[0]["nombre"]);
 
             // Most moved (more than 50 units) in orders and transfers of the range, and the sales of one article.
-            Assert.Equal("P1:60,P2:80", Lista(ln.ObtenerDatosArticulosMasRotados("'2024/03/01'", "'2024/03/31'", ""), "{0}:{1}", "PR_COD", "cantidad"));
+            Assert.Equal("P2:80,P1:60", Lista(ln.ObtenerDatosArticulosMasRotados("'2024/03/01'", "'2024/03/31'", ""), "{0}:{1}", "PR_COD", "cantidad"));
             Assert.Empty(ln.ObtenerDatosArticulosMasRotados("'2024/05/01'", "'2024/05/31'", "TOP 5").Rows);
+            // TOP takes the largest transfer groups too, not the first ones.
+            Datos.Bodega.Ejecutar("INSERT INTO TRASPASODET (TR_FOL, TR_TIPOMOV, PR_COD, UB_ID, TRD_CANF, TRD_CANFF) VALUES ('T1', 'TF', 'P1', 10, 55, 0)");
+            Assert.Equal("P2:80,P1:60", Lista(ln.ObtenerDatosArticulosMasRotados("'2024/03/01'", "'2024/03/31'", "TOP 1"), "{0}:{1}", "PR_COD", "cantidad"));
             // The range sits in the LEFT JOIN's ON, so every order line of the article counts (60 + 15).
             Assert.Equal(75L, ln.ObtenerVentasArticulo("P1", "'2024-03-01'", "'2024-03-31'").Rows[0]["cantidad"]);
         }
