@@ -386,6 +386,9 @@ namespace Bodega.LogicaDatos
         public string guardarEtiquetasImpresar(DataTable dtPL_GuiasEtiquetasImpresas, string codigoEmpresa, string fechaActual, DataTable dtMovimientos)
         {
             string sql = "";
+            // The counters are read, advanced and the labels saved in one transaction, so a failed or
+            // refused batch gives its numbers back and a second print waits for the first.
+            Transaccion = CrearTransaccion();
             try
             {
                 //####Obtener contador y guardar etiquetas
@@ -399,7 +402,7 @@ namespace Bodega.LogicaDatos
                 DataTable dtContador = new DataTable();
                 DataTable dtSecuencial = new DataTable();
                 
-                sql = "select * from CONTADORES where NombreTabla = 'PL_GuiasEtiquetasImpresas'";
+                sql = "select * from CONTADORES with(updlock, holdlock) where NombreTabla = 'PL_GuiasEtiquetasImpresas'";
                 ComandoSelect = CrearComando(sql, CommandType.Text);
                 Recuperar(dtContador);
                 // The counter comes from the first CONTADORES row for this table name. A missing
@@ -447,9 +450,8 @@ namespace Bodega.LogicaDatos
                     //####Actualizando Secuencial de Guias
                     sql = @"UPDATE CONTADORES SET CONTADOR=" + aumentoSecuencialContador.ToString()
                         + " WHERE NombreTabla='PL_GuiasEtiquetasImpresas' and tipo='IMPRIMIR_GUIAS'";
-                    // These two UPDATEs run before the transaction is created below. They stay
-                    // applied when the duplicate check returns early or when the save is rolled
-                    // back.
+                    // These two UPDATEs run in the transaction: they are undone when the duplicate
+                    // check returns early or when the save is rolled back.
                     ComandoUpdate = CrearComando(sql, CommandType.Text);
                     EjecutarNoQuery(ComandoUpdate);
 
@@ -464,8 +466,8 @@ namespace Bodega.LogicaDatos
                     //####Guardando y Validando Guias
                     for (int i = 0; i < dtPL_GuiasEtiquetasImpresas.Rows.Count; i++)
                     {
-                        // This checks the number this row is about to receive. Any match returns
-                        // before the transaction, so no label row of this batch is saved.
+                        // This checks the number this row is about to receive. Any match rolls
+                        // back, so no label row of this batch is saved and no counter advances.
                         secuencialEntrante = nuevoSecuencial + Convert.ToInt64(dtPL_GuiasEtiquetasImpresas.Rows[i]["gim_secuencial"]);
                         DataTable dtSecuencial_repetido = obtenerSecuencialRepetido(secuencialEntrante); //Valida que el secuencial de guia sean unicos antes de hacer cualquier modificacion
 
@@ -489,6 +491,7 @@ namespace Bodega.LogicaDatos
                         }
                         else
                         {
+                            Transaccion.Rollback();
                             return "El secuencial " + secuencialEntrante.ToString() + " ya existe en la Hoja de Ruta "+ dtSecuencial_repetido.Rows[0]["G_COD"].ToString() + ", Vuelva a Imprimir las Guias.";
                         }
                     }
@@ -499,7 +502,6 @@ namespace Bodega.LogicaDatos
                     secuencialEntrante = secuencialEntrante + 1;
 
                     //Se guardan la tabla de guias con los nuevos cambios sus modificaciones.
-                    Transaccion = CrearTransaccion();
                     try
                     {
                         // The table carries the name of the database table it is saved to.
@@ -517,8 +519,7 @@ namespace Bodega.LogicaDatos
                     }
                     catch (Exception ex)
                     {
-                        // Transaccion is assigned just before this try. Rollback undoes only the
-                        // label save, not the counter updates made earlier.
+                        // Rollback undoes the label save and the counter updates made earlier.
                         if (Transaccion != null) Transaccion.Rollback();
                         return ex.Message;
                     }
@@ -527,12 +528,14 @@ namespace Bodega.LogicaDatos
                 {
                     // The carrier's counter as read lies outside its active range, so nothing is
                     // changed.
+                    Transaccion.Rollback();
                     return "Secuencial fuera de rango";
                 }
 
             }
             catch (Exception ex)
             {
+                Transaccion.Rollback();
                 return ex.Message;
             }
 

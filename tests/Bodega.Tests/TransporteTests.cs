@@ -340,6 +340,8 @@ namespace Bodega.Tests
             Datos.Bodega.Ejecutar("UPDATE PL_PAR_SecuencialEmpresaEnvio SET sec_contador = 1201");
             Assert.StartsWith("El secuencial 1202 ya existe en la Hoja de Ruta 100", a.guardarEtiquetasImpresar(etiquetas(), "1", "03/10/2024", movimientos));
             Assert.Equal("5", Valor("select count(*) from PL_GuiasEtiquetasImpresas"));
+            // The refused print gives its numbers back.
+            Assert.Equal("504|1201", Valor("select (select Contador from CONTADORES where NombreTabla = 'PL_GuiasEtiquetasImpresas') || '|' || (select sec_contador from PL_PAR_SecuencialEmpresaEnvio)"));
 
             Assert.Equal("TF1|F01|FARMACIA CENTRO|QUITO|099", Lista(a.obtenerDatosReImprimir("501"), "NumMov id_cliente nombre Ciudad Telefono1"));
             // A sheet's labels for a carrier; a pouch shows its number, read from its code (VF + pouch + year).
