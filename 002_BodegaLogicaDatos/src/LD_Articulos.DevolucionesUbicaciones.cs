@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using EasySoft.LogicaDatos;
 using EasySoft.Util;
 
@@ -329,9 +330,11 @@ namespace Bodega.LogicaDatos
 
         public DataTable obtenerMovimientosSinImprimir(string numeroHojaRuta)
         {
-            string sql = "select * from trst_guiadet as gd with(nolock)where g_cod in(" + numeroHojaRuta + ") and (impreso is null or impreso='') ";
+            string[] hojasRuta = separarCodigos(numeroHojaRuta);
+            string sql = "select * from trst_guiadet as gd with(nolock)where g_cod in(" + string.Join(",", hojasRuta.Select((c, i) => "@cod" + i)) + ") and (impreso is null or impreso='') ";
 
             ComandoSelect = CrearComando(sql, CommandType.Text);
+            agregarParametrosCodigos(hojasRuta);
             var datos = new DataTable("dtDatosGuias");
             Recuperar(datos);
             return datos;

@@ -18,6 +18,30 @@ namespace Bodega.LogicaDatos
         {
             return valor == null ? null : valor.Replace("'", "''");
         }
+
+        private static void AgregarParametro(IDbCommand comando, string nombre, string valor)
+        {
+            IDbDataParameter parametro = comando.CreateParameter();
+            parametro.ParameterName = nombre;
+            parametro.Value = (object)valor ?? DBNull.Value;
+            comando.Parameters.Add(parametro);
+        }
+
+        /// <summary>
+        /// Adds each movement of a comma list, bare or in single quotes ('P1','P2'), to the command
+        /// as @mov0, @mov1, ... and @tipomov, and returns the movements' names for its IN list.
+        /// </summary>
+        private static string AgregarParametrosMovimientos(IDbCommand comando, string nummov, string tipomov)
+        {
+            string[] movimientos = nummov.Split(',');
+            for (int i = 0; i < movimientos.Length; i++)
+            {
+                AgregarParametro(comando, "@mov" + i, movimientos[i].Trim().Trim('\''));
+                movimientos[i] = "@mov" + i;
+            }
+            AgregarParametro(comando, "@tipomov", tipomov);
+            return string.Join(",", movimientos);
+        }
        
 
 
@@ -132,16 +156,18 @@ namespace Bodega.LogicaDatos
                     dtsTrstGuiaDet = new DataTable("TRST_GUIADET");
 
                     strSQL = @"delete from TRST_GUIADET
-                        where TRST_GUIADET.G_COD= '" + gcod.ToString() + @"'  and TRST_GUIADET.TRST_MOV in(" + nummov + @") and TRST_GUIADET.TRST_TRANSACCION = '" + tipomov + @"'";
+                        where TRST_GUIADET.G_COD= '" + gcod.ToString() + @"'  and TRST_GUIADET.TRST_MOV in({0}) and TRST_GUIADET.TRST_TRANSACCION = @tipomov";
                     this.ComandoSelect = this.CrearComando(strSQL, System.Data.CommandType.Text);
+                    this.ComandoSelect.CommandText = string.Format(strSQL, AgregarParametrosMovimientos(this.ComandoSelect, nummov, tipomov));
                     this.EjecutarNoQuery(this.ComandoSelect);
 
                     DataTable dtsControl = new DataTable("control_trst");
                     strSQL = @"update CONTROL_TRST
                          set CONTROL_TRST.TRST_ESTADO='E'
-                       where CONTROL_TRST.TRST_MOV in (" + nummov + @") and CONTROL_TRST.TRST_TRANSACCION= '" + tipomov + "'";
+                       where CONTROL_TRST.TRST_MOV in ({0}) and CONTROL_TRST.TRST_TRANSACCION= @tipomov";
 
                     this.ComandoSelect = this.CrearComando(strSQL, System.Data.CommandType.Text);
+                    this.ComandoSelect.CommandText = string.Format(strSQL, AgregarParametrosMovimientos(this.ComandoSelect, nummov, tipomov));
                     this.EjecutarNoQuery(this.ComandoSelect);
                     this.Transaccion.Commit();
                     return "OK";
@@ -151,16 +177,20 @@ namespace Bodega.LogicaDatos
                     dtsTrstGuiaDet = new DataTable("TRST_GUIADET");
 
                     strSQL = @"delete from TRST_GUIADET
-                        where TRST_GUIADET.G_COD= '" + gcod.ToString() + @"'  and TRST_GUIADET.TRST_MOV = '" + nummov + @"' and TRST_GUIADET.TRST_TRANSACCION = '" + tipomov + @"'";
+                        where TRST_GUIADET.G_COD= '" + gcod.ToString() + @"'  and TRST_GUIADET.TRST_MOV = @nummov and TRST_GUIADET.TRST_TRANSACCION = @tipomov";
                     this.ComandoSelect = this.CrearComando(strSQL, System.Data.CommandType.Text);
+                    AgregarParametro(this.ComandoSelect, "@nummov", nummov);
+                    AgregarParametro(this.ComandoSelect, "@tipomov", tipomov);
                     this.EjecutarNoQuery(this.ComandoSelect);
 
                     DataTable dtsControl = new DataTable("control_trst");
                     strSQL = @"update CONTROL_TRST
                          set CONTROL_TRST.TRST_ESTADO='E'
-                       where CONTROL_TRST.TRST_MOV = '" + nummov + @"' and CONTROL_TRST.TRST_TRANSACCION= '" + tipomov + "'";
+                       where CONTROL_TRST.TRST_MOV = @nummov and CONTROL_TRST.TRST_TRANSACCION= @tipomov";
 
                     this.ComandoSelect = this.CrearComando(strSQL, System.Data.CommandType.Text);
+                    AgregarParametro(this.ComandoSelect, "@nummov", nummov);
+                    AgregarParametro(this.ComandoSelect, "@tipomov", tipomov);
                     this.EjecutarNoQuery(this.ComandoSelect);
                     this.Transaccion.Commit();
                     return "OK";
@@ -188,8 +218,9 @@ namespace Bodega.LogicaDatos
                     dtsTrstGuiaDet = new DataTable("[pl].[tbl_AsignacionMovimientosPack]");
 
                     strSQL = @"delete from [pl].[tbl_AsignacionMovimientosPack]
-                        where tap_id = '" + gpack.ToString() + @"'  and tam_movimiento in(" + nummov + @") and tam_tipo = '" + tipomov + @"'";
+                        where tap_id = '" + gpack.ToString() + @"'  and tam_movimiento in({0}) and tam_tipo = @tipomov";
                     this.ComandoSelect = this.CrearComando(strSQL, System.Data.CommandType.Text);
+                    this.ComandoSelect.CommandText = string.Format(strSQL, AgregarParametrosMovimientos(this.ComandoSelect, nummov, tipomov));
                     this.EjecutarNoQuery(this.ComandoSelect);
 
                     this.Transaccion.Commit();
@@ -200,8 +231,9 @@ namespace Bodega.LogicaDatos
                     dtsTrstGuiaDet = new DataTable("[pl].[tbl_AsignacionMovimientosPack]");
 
                     strSQL = @"delete from [pl].[tbl_AsignacionMovimientosPack]
-                        where tap_id = '" + gpack.ToString() + @"'  and tam_movimiento in(" + nummov + @") and tam_tipo = '" + tipomov + @"'";
+                        where tap_id = '" + gpack.ToString() + @"'  and tam_movimiento in({0}) and tam_tipo = @tipomov";
                     this.ComandoSelect = this.CrearComando(strSQL, System.Data.CommandType.Text);
+                    this.ComandoSelect.CommandText = string.Format(strSQL, AgregarParametrosMovimientos(this.ComandoSelect, nummov, tipomov));
                     this.EjecutarNoQuery(this.ComandoSelect);
 
                     this.Transaccion.Commit();
