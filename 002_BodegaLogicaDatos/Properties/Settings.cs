@@ -22,6 +22,22 @@ namespace Bodega.LogicaDatos.Properties
             get { return ((string)(this["ServidorSqlBodega"])); }
         }
 
+        /// <summary>Usuario de SQL Server para la carga masiva de lotes.</summary>
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("pl")]
+        public string UsuarioSqlBodega
+        {
+            get { return ((string)(this["UsuarioSqlBodega"])); }
+        }
+
+        /// <summary>Clave de ese usuario.</summary>
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("PASSWORD_PLACEHOLDER")]
+        public string ClaveSqlBodega
+        {
+            get { return ((string)(this["ClaveSqlBodega"])); }
+        }
+
         /// <summary>Servidor SMTP para los avisos de transferencias.</summary>
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("192.168.238.87")]

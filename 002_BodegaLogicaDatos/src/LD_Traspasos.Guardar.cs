@@ -637,8 +637,8 @@ namespace Bodega.LogicaDatos
         {
             strConexion = "Data Source=@SERVER;Initial Catalog=@BDD;User=@USER;Password=@PASSWORD";
             strConexion = strConexion.Replace("@SERVER", Properties.Settings.Default.ServidorSqlBodega);
-            strConexion = strConexion.Replace("@USER", "pl");
-            strConexion = strConexion.Replace("@PASSWORD", "PASSWORD_PLACEHOLDER");
+            strConexion = strConexion.Replace("@USER", Properties.Settings.Default.UsuarioSqlBodega);
+            strConexion = strConexion.Replace("@PASSWORD", Properties.Settings.Default.ClaveSqlBodega);
             strConexion = strConexion.Replace("@BDD", "Tranporte");
 
             System.Data.SqlClient.SqlConnection con = new System.Data.SqlClient.SqlConnection(strConexion);
