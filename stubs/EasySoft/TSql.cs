@@ -708,7 +708,7 @@ namespace EasySoft.LogicaDatos
                 }
                 bool ordenado = orden >= 0;
                 bool rama = (k < toks.Count && !toks[k].EsSimbolo(")")) || (i > 0 && (toks[i - 1].Es("UNION") || toks[i - 1].Es("ALL") || toks[i - 1].Es("EXCEPT")));
-                bool ultima = k >= toks.Count || toks[k].EsSimbolo(")");   // the ORDER BY of a last branch without TOP orders the whole compound
+                bool ultima = k >= toks.Count || toks[k].EsSimbolo(")");   // the ORDER BY of a last branch orders the whole compound
                 if (ordenado && !ultima) throw new InvalidOperationException("Incorrect syntax near the keyword 'UNION'.");   // as SQL Server: only the last branch orders
                 if (limite == null && (!(rama && ordenado) || ultima)) continue;
                 var cola = new List<Tok>();
